@@ -553,13 +553,14 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     _httpContextAccessor.HttpContext.Session.SetString("htmlContent", payment.HtmlContent);
                     orderUrl = _webHelper.GetStoreLocation(true) + "PaymentInfo/TreeDContent";
                     _httpContextAccessor.HttpContext.Response.Redirect(orderUrl);
+                    return;
                 }
 
                 await CancelOrder(postProcessPaymentRequest.Order);
                 var message = payment.ErrorMessage ?? "Ödeme Hatası Oluştu";
                 await _logger.InformationAsync(message, null, await _workContext.GetCurrentCustomerAsync());
                 orderUrl = _webHelper.GetStoreLocation() +
-                              "PaymentInfo/ProcessPaymentCart?message=" + paymentOrder.BankErrorMessage;
+                              "PaymentInfo/ProcessPaymentCart?message=" + Uri.EscapeDataString(message);
                 _httpContextAccessor.HttpContext.Response.Redirect(orderUrl);
             }
         }
@@ -713,14 +714,14 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     if (paymentOrder.PaidPrice != null) total = paymentOrder.PaidPrice.Value;
                     var refundTotal = paymentItems.Sum(x => x.Price);
                     var orderTotal = total - refundTotal;
-                    var paymentItemsDifferencePrice = paymentItems.Count / orderTotal;
+                    var paymentItemsDifferencePrice = orderTotal / paymentItems.Count;
                     foreach (var paymentItem in paymentItems)
                     {
                         decimal refundPrice = 0;
                         if (paymentItem.Price != null)
                         {
                             if (paymentItemsDifferencePrice != null)
-                                refundPrice = total - paymentItem.Price.Value + paymentItemsDifferencePrice.Value;
+                                refundPrice = paymentItem.Price.Value + paymentItemsDifferencePrice.Value;
                         }
 
                         var request = new CreateRefundRequest

@@ -16,7 +16,7 @@ using Nop.Data;
 using Nop.Plugin.Payments.IyzicoPayment.Domains;
 using Nop.Plugin.Payments.IyzicoPayment.Helper;
 using Nop.Plugin.Payments.IyzicoPayment.Models;
-using Nop.Plugin.Payments.IyzicoPayment.Models.Iyzico;
+using Nop.Plugin.Payments.PaymentIyzico.Models.Iyzico;
 using Nop.Services.Catalog;
 using Nop.Services.Configuration;
 using Nop.Services.Directory;

@@ -76,7 +76,7 @@ public static class Helpers
     /// </summary>
     /// <param name="value">String</param>
     /// <returns>System.Decimal.</returns>
-    public static decimal DecimalParse(string value)
+    public static decimal DecimalParse(this string value)
     {
         var ci = new CultureInfo("en-US");
         return decimal.Parse(value, ci);
@@ -112,7 +112,7 @@ public static class Helpers
     /// </summary>
     /// <param name="paymentIyzicoSettings">Iyzico Payment Settings</param>
     /// <returns>API Context</returns>
-    public static Options GetApiContext(IyzicoPaymentSettings paymentIyzicoSettings)
+    public static Options GetApiContext(this IyzicoPaymentSettings paymentIyzicoSettings)
     {
         // Spaces are stripped from keys so values pasted with stray whitespace still authenticate.
         return new Options
@@ -129,7 +129,7 @@ public static class Helpers
     /// Returns an upper-cased code from the supported list, an empty string for null or empty
     /// input, and TRY for anything unsupported.
     /// </summary>
-    public static string GetIyzicoCurrency(string currencyCode)
+    public static string GetIyzicoCurrency(this string currencyCode)
     {
         if (string.IsNullOrEmpty(currencyCode))
             return string.Empty;
@@ -159,7 +159,7 @@ public static class Helpers
     /// Only an English SEO code, compared case-insensitively, gives EN; everything else, including
     /// null, gives TR.
     /// </summary>
-    public static string GetLocale(string uniqueSeoCode)
+    public static string GetLocale(this string uniqueSeoCode)
     {
         var localeEn = $"{Locale.EN}";
         if ((uniqueSeoCode ?? string.Empty).Equals(localeEn, StringComparison.OrdinalIgnoreCase))

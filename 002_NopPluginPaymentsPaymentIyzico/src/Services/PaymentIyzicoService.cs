@@ -10,6 +10,7 @@ using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Data;
 using Nop.Plugin.Payments.PaymentIyzico.Domains;
+using Nop.Plugin.Payments.PaymentIyzico.Enums;
 using Nop.Plugin.Payments.PaymentIyzico.Helpers;
 using Nop.Services.Catalog;
 using Nop.Services.Common;
