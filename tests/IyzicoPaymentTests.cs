@@ -99,9 +99,7 @@ public class IyzicoPaymentTests
         Assert.Equal(("live-secret", 20, 5m, true, 13), (settings.SecretKey, settings.ModeId, settings.AdditionalFee, settings.Secure3D, settings.CategoryBased));
         Assert.Equal("{\"1\":\"3\",\"2\":\"6\"}", settings.InstallmentOptions);
 
-        var customer = new Customer { CustomerGuid = Guid.NewGuid(), Email = "guest@example.com" };
-        await shop.WithAsync(async provider => { await provider.GetRequiredService<Data.IRepository<Customer>>().InsertAsync(customer); return 0; });
-        shop.UseCustomer(customer.Id);
+        shop.UseCookie("Nop.customer", (await shop.AddGuestAsync()).Id);
         var (url, denied) = await shop.GetAsync("/Plugins/PaymentInfo/Configure");
         Assert.StartsWith("/Security/AccessDenied", url);
         Assert.Contains("Access denied", denied);

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Configuration;
+using Nop.Core.Domain.Customers;
 using Nop.Data;
 using Nop.Services.Configuration;
 
@@ -23,13 +24,13 @@ public sealed class Shop : WebApplicationFactory<Program>
     public async Task<(string Url, string Html)> GetAsync(string url)
     {
         var response = await Client.GetAsync(url);
-        return (response.RequestMessage!.RequestUri!.PathAndQuery, await response.Content.ReadAsStringAsync());
+        return (response.RequestMessage!.RequestUri!.PathAndQuery, WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync()));
     }
 
     public async Task<(string Url, string Html)> PostAsync(string url, IEnumerable<KeyValuePair<string, string>> form)
     {
         var response = await Client.PostAsync(url, new FormUrlEncodedContent(form));
-        return (response.RequestMessage!.RequestUri!.PathAndQuery, await response.Content.ReadAsStringAsync());
+        return (response.RequestMessage!.RequestUri!.PathAndQuery, WebUtility.HtmlDecode(await response.Content.ReadAsStringAsync()));
     }
 
     /// <summary>Posts the page's form the way a browser does, with its anti-forgery token.</summary>
@@ -44,7 +45,15 @@ public sealed class Shop : WebApplicationFactory<Program>
     public Task<(string Url, string Html)> ChooseAsync(string systemName) =>
         PostAsync("/ShoppingCart/SelectPaymentMethod", new Dictionary<string, string> { ["paymentMethod"] = systemName });
 
-    public void UseCustomer(int customerId) => Client.DefaultRequestHeaders.Add("Cookie", $"Nop.customer={customerId}");
+    /// <summary>Picks the customer, language or currency by its id cookie ("Nop.customer", "Nop.language", "Nop.currency").</summary>
+    public void UseCookie(string name, int id) => Client.DefaultRequestHeaders.Add("Cookie", $"{name}={id}");
+
+    public async Task<Customer> AddGuestAsync()
+    {
+        var customer = new Customer { CustomerGuid = Guid.NewGuid(), Email = "guest@example.com" };
+        await WithAsync(async provider => { await provider.GetRequiredService<IRepository<Customer>>().InsertAsync(customer); return 0; });
+        return customer;
+    }
 
     public async Task<T> WithAsync<T>(Func<IServiceProvider, Task<T>> action)
     {
@@ -65,13 +74,6 @@ public sealed class Shop : WebApplicationFactory<Program>
 
     public Task UpdateAsync<T>(T entity) where T : Nop.Core.BaseEntity =>
         WithAsync(async provider => { await provider.GetRequiredService<IRepository<T>>().UpdateAsync(entity); return 0; });
-
-    public static Dictionary<string, string> Fields(string html, string formId)
-    {
-        var form = Regex.Match(html, $"<form[^>]*id=\"{formId}\"[\\s\\S]*?</form>").Value;
-        return Regex.Matches(form, "<input[^>]*name=\"([^\"]+)\"[^>]*value=\"([^\"]*)\"")
-            .GroupBy(m => m.Groups[1].Value).ToDictionary(g => g.Key, g => WebUtility.HtmlDecode(g.First().Groups[2].Value));
-    }
 
     protected override void Dispose(bool disposing)
     {
