@@ -76,7 +76,7 @@ public class IyzicoPaymentTests
         Assert.Empty(await shop.ListAsync<IyzicoPaymentPay>());
         Assert.Contains(await shop.ListAsync<QueuedEmail>(), e => e.Subject == $"Plugin installation notification {SystemName}");
 
-        await shop.WithAsync(async provider => { await provider.GetRequiredService<IyzicoPaymentProcess>().UninstallAsync(); return 0; });
+        await shop.UninstallAsync(SystemName);
 
         Assert.DoesNotContain(await shop.ListAsync<LocaleStringResource>(), r => r.ResourceName.StartsWith("plugins.payments.iyzicopayment"));
         Assert.Null((await shop.SettingsAsync<IyzicoPaymentSettings>()).ApiKey);

@@ -56,7 +56,7 @@ public class PaymentIyzicoTests
         Assert.Empty(await shop.ListAsync<PaymentIyzicoRefund>());
         Assert.Contains(await shop.ListAsync<QueuedEmail>(), e => e.Subject == $"Plugin installation notification {SystemName}");
 
-        await shop.WithAsync(async provider => { await provider.GetRequiredService<PaymentProcessor>().UninstallAsync(); return 0; });
+        await shop.UninstallAsync(SystemName);
 
         Assert.DoesNotContain(await shop.ListAsync<LocaleStringResource>(), r => r.ResourceName.StartsWith("plugins.payments.paymentiyzico"));
         Assert.Null((await shop.SettingsAsync<PaymentIyzicoSettings>()).NopCommerceNumber);

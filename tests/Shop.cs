@@ -8,6 +8,7 @@ using Nop.Core.Configuration;
 using Nop.Core.Domain.Customers;
 using Nop.Data;
 using Nop.Services.Configuration;
+using Nop.Services.Plugins;
 
 namespace Nop.Tests;
 
@@ -62,6 +63,14 @@ public sealed class Shop : WebApplicationFactory<Program>
             new DefaultHttpContext { RequestServices = scope.ServiceProvider, Request = { Scheme = "http", Host = new HostString("localhost") } };
         return await action(scope.ServiceProvider);
     }
+
+    /// <summary>Uninstalls a plug-in as the host does: loaded with its descriptor.</summary>
+    public Task UninstallAsync(string systemName) => WithAsync(async provider =>
+    {
+        var manager = provider.GetRequiredService<PluginManager>();
+        await manager.Load(manager.Descriptors.Single(d => d.SystemName == systemName)).UninstallAsync();
+        return 0;
+    });
 
     public Task<List<T>> ListAsync<T>() where T : Nop.Core.BaseEntity =>
         WithAsync(provider => provider.GetRequiredService<IRepository<T>>().Table.OrderBy(e => e.Id).ToListAsync());
