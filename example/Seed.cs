@@ -29,7 +29,7 @@ public static class Seed
             return entity;
         }
 
-        await Add(new Store { Name = "Example shop", Url = "http://127.0.0.1:5000/" });
+        var store = await Add(new Store { Name = "Example shop", Url = "http://127.0.0.1:5000/" });
         var english = await Add(new Language { Name = "English", LanguageCulture = "en-US", UniqueSeoCode = "en" });
         var turkish = await Add(new Language { Name = "Türkçe", LanguageCulture = "tr-TR", UniqueSeoCode = "tr" });
         await Add(new Currency { Name = "Turkish lira", CurrencyCode = "TRY", Rate = 1, Published = true });
@@ -63,7 +63,7 @@ public static class Seed
         foreach (var (product, quantity) in new[] { (novel, 2), (headphones, 1) })
             await Add(new ShoppingCartItem
             {
-                CustomerId = customer.Id, ProductId = product.Id, Quantity = quantity, StoreId = 1,
+                CustomerId = customer.Id, ProductId = product.Id, Quantity = quantity, StoreId = store.Id,
                 ShoppingCartType = ShoppingCartType.ShoppingCart, CreatedOnUtc = DateTime.UtcNow
             });
 
