@@ -4,6 +4,7 @@ using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Data;
+using Nop.Services.Catalog;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
@@ -22,18 +23,20 @@ public class ShoppingCartController : Controller
     private readonly IWorkContext _workContext;
     private readonly IShoppingCartService _shoppingCartService;
     private readonly IRepository<Product> _productRepository;
+    private readonly IPriceCalculationService _priceCalculationService;
     private readonly IRepository<Nop.Core.Domain.Customers.Customer> _customerRepository;
     private readonly IOrderTotalCalculationService _orderTotalCalculationService;
     private readonly IPaymentPluginManager _paymentPluginManager;
     private readonly PluginManager _pluginManager;
 
     public ShoppingCartController(IWorkContext workContext, IShoppingCartService shoppingCartService, IRepository<Product> productRepository,
-        IRepository<Nop.Core.Domain.Customers.Customer> customerRepository, IOrderTotalCalculationService orderTotalCalculationService,
+        IPriceCalculationService priceCalculationService, IRepository<Nop.Core.Domain.Customers.Customer> customerRepository, IOrderTotalCalculationService orderTotalCalculationService,
         IPaymentPluginManager paymentPluginManager, PluginManager pluginManager)
     {
         _workContext = workContext;
         _shoppingCartService = shoppingCartService;
         _productRepository = productRepository;
+        _priceCalculationService = priceCalculationService;
         _customerRepository = customerRepository;
         _orderTotalCalculationService = orderTotalCalculationService;
         _paymentPluginManager = paymentPluginManager;
@@ -49,7 +52,8 @@ public class ShoppingCartController : Controller
         foreach (var item in cart)
         {
             var product = await _productRepository.GetByIdAsync(item.ProductId);
-            lines.Add(new CartLine(product.Name, item.Quantity, product.Price * item.Quantity));
+            var (_, finalPrice, _, _) = await _priceCalculationService.GetFinalPriceAsync(product, customer, null);
+            lines.Add(new CartLine(product.Name, item.Quantity, finalPrice * item.Quantity));
         }
 
         var methods = new List<PaymentMethodOption>();

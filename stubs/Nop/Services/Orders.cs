@@ -206,6 +206,7 @@ namespace Nop.Services.Orders
         private readonly IOrderTotalCalculationService _orderTotalCalculationService;
         private readonly IOrderService _orderService;
         private readonly IProductService _productService;
+        private readonly IPriceCalculationService _priceCalculationService;
         private readonly ICustomerService _customerService;
         private readonly IDiscountService _discountService;
         private readonly IPaymentPluginManager _paymentPluginManager;
@@ -213,13 +214,15 @@ namespace Nop.Services.Orders
         private readonly IWorkContext _workContext;
 
         public OrderProcessingService(IShoppingCartService shoppingCartService, IOrderTotalCalculationService orderTotalCalculationService,
-            IOrderService orderService, IProductService productService, ICustomerService customerService, IDiscountService discountService,
+            IOrderService orderService, IProductService productService, IPriceCalculationService priceCalculationService,
+            ICustomerService customerService, IDiscountService discountService,
             IPaymentPluginManager paymentPluginManager, IWorkflowMessageService workflowMessageService, IWorkContext workContext)
         {
             _shoppingCartService = shoppingCartService;
             _orderTotalCalculationService = orderTotalCalculationService;
             _orderService = orderService;
             _productService = productService;
+            _priceCalculationService = priceCalculationService;
             _customerService = customerService;
             _discountService = discountService;
             _paymentPluginManager = paymentPluginManager;
@@ -284,14 +287,15 @@ namespace Nop.Services.Orders
             foreach (var line in cart)
             {
                 var product = await _productService.GetProductByIdAsync(line.ProductId);
+                var (_, finalPrice, _, _) = await _priceCalculationService.GetFinalPriceAsync(product, customer, null);
                 await _orderService.InsertOrderItemAsync(new OrderItem
                 {
                     OrderItemGuid = Guid.NewGuid(),
                     OrderId = order.Id,
                     ProductId = line.ProductId,
                     Quantity = line.Quantity,
-                    UnitPriceInclTax = product.Price,
-                    PriceInclTax = product.Price * line.Quantity
+                    UnitPriceInclTax = finalPrice,
+                    PriceInclTax = finalPrice * line.Quantity
                 });
             }
 
