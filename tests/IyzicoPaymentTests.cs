@@ -114,6 +114,7 @@ public class IyzicoPaymentTests
         Assert.Equal("TL", table.GetProperty("currencyCode").GetString());
         Assert.Equal("VISA", table.GetProperty("cardAssociation").GetString());
         Assert.Equal(0, table.GetProperty("force3D").GetInt32());
+        Assert.Equal("Installments are available for your card.", table.GetProperty("message").GetString());
         // The cash line, then the gateway's lines after its first two (1 and 2 installments).
         Assert.Equal(new[] { 1, 3, 6, 9, 12 }, Counts(table));
         Assert.Equal(590m * 1.04m, table.GetProperty("installmentItems")[1].GetProperty("totalAmountValue").GetDecimal());
@@ -272,7 +273,9 @@ public class IyzicoPaymentTests
     public async Task FullRefundOnThePaymentDayCancelsThePayment()
     {
         using var shop = new Shop();
-        var order = await PaidOrderAsync(shop);
+        var (_, bankPage) = await PayAsync(shop);
+        await AnswerBankAsync(shop, bankPage, "success");
+        var order = Assert.Single(await shop.ListAsync<Order>());
         var (_, html) = await RefundAsync(shop, order, 0, false);
         Assert.Contains("Refunded", html);
         var refund = Assert.Single(await shop.ListAsync<IyzicoPaymentRefund>());

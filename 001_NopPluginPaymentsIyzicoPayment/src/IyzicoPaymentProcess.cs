@@ -996,6 +996,10 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     "Cache",
                 ["Plugins.Payments.IyzicoPayment.Installment"] =
                     "{0} installment",
+                ["Plugins.Payments.IyzicoPayment.Installment.Message"] =
+                    "Installments are available for your card.",
+                ["Plugins.Payments.IyzicoPayment.Installment.Category.Message"] =
+                    "A category in your cart allows a single payment only.",
 
                 /*
                  * BKM kart paket yazılımınının ham verilerinden alınan glient tarafından belirlenen kodlar dir 
@@ -1170,6 +1174,10 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     "Peşin",
                 ["Plugins.Payments.IyzicoPayment.Installment"] =
                     "{0} Taksit",
+                ["Plugins.Payments.IyzicoPayment.Installment.Message"] =
+                    "Kartınıza taksit yapılabilir.",
+                ["Plugins.Payments.IyzicoPayment.Installment.Category.Message"] =
+                    "Sepetinizdeki bir kategori yalnızca tek çekime izin verir.",
 
 
                 /*

@@ -295,6 +295,7 @@ public class PaymentInfoController : BasePaymentController
             order.AuthorizationTransactionId = threedsPayment.PaymentId;
             order.AuthorizationTransactionResult = threedsPayment.FraudStatus.ToString();
             order.OrderTotal = paymentOrder.PaidPrice ?? 0;
+            paymentOrder.PaymentId = threedsPayment.PaymentId;
             paymentOrder.MarkAsPaid(DateTime.UtcNow);
             paymentOrder.StatusId = (int)PaymentStatus.Paid;
             paymentOrder.PaymentInfo = "";
