@@ -189,6 +189,9 @@ public class PaymentIyzicoTests
 
         var (_, html) = await Refund("1000");
         Assert.Contains("Invalid 'amount to refund':1000", html);
+        (_, html) = await Refund("0");
+        Assert.Contains("Invalid amount", html);
+        Assert.Empty(await shop.ListAsync<PaymentIyzicoRefund>());
         (_, html) = await Refund("100");
         Assert.Contains("<span id=\"payment-status\">PartiallyRefunded</span>", html);
         var refund = Assert.Single(await shop.ListAsync<PaymentIyzicoRefund>());
@@ -255,12 +258,14 @@ public class PaymentIyzicoTests
         await shop.SaveAsync(settings);
         await shop.WithAsync(async provider =>
         {
-            await provider.GetRequiredService<Services.Localization.ILocalizationService>().AddOrUpdateLocaleResourceAsync(
-                new Dictionary<string, string> { ["Plugins.Payments.PaymentIyzico.PaymentMethodDescription"] = "Pay on Iyzico's page" });
+            var localization = provider.GetRequiredService<Services.Localization.ILocalizationService>();
+            await localization.SaveLocalizedSettingAsync(settings, x => x.PaymentMethodDescription, 1, "Card via Iyzico");
+            await localization.SaveLocalizedSettingAsync(settings, x => x.PaymentMethodDescription, 2, "Iyzico ile kart");
             return 0;
         });
         var (_, cart) = await shop.GetAsync("/ShoppingCart/Cart");
-        Assert.Contains("Pay on Iyzico's page", cart);
+        Assert.Contains("Card via Iyzico", cart);
+        Assert.DoesNotContain("Iyzico ile kart", cart);
         Assert.Contains("Fee: 4.50", cart);
         Assert.Contains("href=\"/Plugins/PaymentIyzico/Configure\"", (await shop.GetAsync("/Admin/Order/List")).Html);
 

@@ -63,6 +63,7 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     private readonly IOrderTotalCalculationService _orderTotalCalculationService;
     private readonly ILanguageService _languageService;
     private readonly IPaymentIyzicoService _paymentIyzicoService;
+    private readonly IWorkContext _workContext;
 
     /// <summary>
     /// This is the system name used in the subject and body of the install and uninstall notices.
@@ -89,7 +90,8 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
         PaymentSettings paymentSettings,
         IOrderTotalCalculationService orderTotalCalculationService,
         ILanguageService languageService,
-        IPaymentIyzicoService paymentIyzicoService)
+        IPaymentIyzicoService paymentIyzicoService,
+        IWorkContext workContext)
     {
         _localizationService = localizationService;
         _settingService = settingService;
@@ -108,6 +110,7 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
         _orderTotalCalculationService = orderTotalCalculationService;
         _languageService = languageService;
         _paymentIyzicoService = paymentIyzicoService;
+        _workContext = workContext;
     }
 
     #endregion
@@ -386,9 +389,8 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// </returns>
     public async Task<string> GetPaymentMethodDescriptionAsync()
     {
-        // The description shown at checkout comes from a resource key, not from the
-        // PaymentMethodDescription setting.
-        return await _localizationService.GetResourceAsync("Plugins.Payments.PaymentIyzico.PaymentMethodDescription");
+        return await _localizationService.GetLocalizedSettingAsync(_paymentIyzicoSettings, x => x.PaymentMethodDescription,
+            (await _workContext.GetWorkingLanguageAsync()).Id, (await _storeContext.GetCurrentStoreAsync()).Id);
     }
 
     /// <summary>

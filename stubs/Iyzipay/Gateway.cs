@@ -267,7 +267,7 @@ internal static class Gateway
         if (CheckOptions(options) is { } error)
             return Failure<Refund>(error.Code, error.Message, request);
         if (!TryAmount(request.Price, out var amount))
-            return Failure<Refund>("11", "Refund price must be a positive amount", request);
+            return Failure<Refund>("10232", "Refund price must be a positive amount", request);
         lock (Sync)
         {
             var id = request.PaymentTransactionId ?? string.Empty;

@@ -281,7 +281,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
             // the order can be refunded again later.
             if (refund.Status == $"{Status.FAILURE}")
             {
-                var errorMessage = (await _localizationService.GetResourceAsync($"Plugins.Payments.Iyzico.ErrorMessage." + refund.ErrorCode)) ?? refund.ErrorMessage;
+                var errorMessage = (await _localizationService.GetResourceAsync($"Plugins.Payments.PaymentIyzico.ErrorMessage." + refund.ErrorCode)) ?? refund.ErrorMessage;
                 return new RefundPaymentResult() { Errors = new[] { errorMessage } };
             }
 
