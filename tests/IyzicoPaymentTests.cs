@@ -76,7 +76,11 @@ public class IyzicoPaymentTests
         Assert.Empty(await shop.ListAsync<IyzicoPaymentPay>());
         Assert.Contains(await shop.ListAsync<QueuedEmail>(), e => e.Subject == $"Plugin installation notification {SystemName}");
 
-        await shop.UninstallAsync(SystemName);
+        var (url, list) = await shop.UninstallAsync(SystemName);
+        Assert.Equal("/Admin/Order/List", url);
+        Assert.Contains("Iyzico card payment uninstalled", list);
+        Assert.DoesNotContain("Configure Iyzico card payment", list);
+        Assert.DoesNotContain($"value=\"{SystemName}\"", (await shop.GetAsync("/ShoppingCart/Cart")).Html);
 
         Assert.DoesNotContain(await shop.ListAsync<LocaleStringResource>(), r => r.ResourceName.StartsWith("plugins.payments.iyzicopayment"));
         Assert.Null((await shop.SettingsAsync<IyzicoPaymentSettings>()).ApiKey);

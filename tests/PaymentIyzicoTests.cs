@@ -56,11 +56,18 @@ public class PaymentIyzicoTests
         Assert.Empty(await shop.ListAsync<PaymentIyzicoRefund>());
         Assert.Contains(await shop.ListAsync<QueuedEmail>(), e => e.Subject == $"Plugin installation notification {SystemName}");
 
-        await shop.UninstallAsync(SystemName);
+        var (url, list) = await shop.UninstallAsync(SystemName);
+        Assert.Equal("/Admin/Order/List", url);
+        Assert.Contains("Iyzico hosted checkout uninstalled", list);
+        Assert.DoesNotContain("Configure Iyzico hosted checkout", list);
+        Assert.DoesNotContain($"value=\"{SystemName}\"", (await shop.GetAsync("/ShoppingCart/Cart")).Html);
 
         Assert.DoesNotContain(await shop.ListAsync<LocaleStringResource>(), r => r.ResourceName.StartsWith("plugins.payments.paymentiyzico"));
         Assert.Null((await shop.SettingsAsync<PaymentIyzicoSettings>()).NopCommerceNumber);
         Assert.Contains(await shop.ListAsync<QueuedEmail>(), e => e.Subject == $"Plugin uninstall notification {SystemName}");
+
+        shop.UseCookie("Nop.customer", (await shop.AddGuestAsync()).Id);
+        Assert.StartsWith("/Security/AccessDenied", (await shop.PostAsync($"/Admin/Plugin/Uninstall/{SystemName}", [])).Url);
     }
 
     [Fact]

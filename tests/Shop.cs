@@ -8,7 +8,6 @@ using Nop.Core.Configuration;
 using Nop.Core.Domain.Customers;
 using Nop.Data;
 using Nop.Services.Configuration;
-using Nop.Services.Plugins;
 
 namespace Nop.Tests;
 
@@ -64,13 +63,13 @@ public sealed class Shop : WebApplicationFactory<Program>
         return await action(scope.ServiceProvider);
     }
 
-    /// <summary>Uninstalls a plug-in as the host does: loaded with its descriptor.</summary>
-    public Task UninstallAsync(string systemName) => WithAsync(async provider =>
+    /// <summary>Presses the plug-in's Uninstall button on the admin orders list.</summary>
+    public async Task<(string Url, string Html)> UninstallAsync(string systemName)
     {
-        var manager = provider.GetRequiredService<PluginManager>();
-        await manager.Load(manager.Descriptors.Single(d => d.SystemName == systemName)).UninstallAsync();
-        return 0;
-    });
+        var (_, list) = await GetAsync("/Admin/Order/List");
+        var action = Regex.Match(list, $"<form method=\"post\" action=\"(/Admin/Plugin/Uninstall/{systemName})\"").Groups[1].Value;
+        return await PostAsync(action, []);
+    }
 
     public Task<List<T>> ListAsync<T>() where T : Nop.Core.BaseEntity =>
         WithAsync(provider => provider.GetRequiredService<IRepository<T>>().Table.OrderBy(e => e.Id).ToListAsync());

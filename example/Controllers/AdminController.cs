@@ -10,7 +10,7 @@ using Nop.Web.Framework.Mvc.Filters;
 
 namespace Nop.Example.Controllers;
 
-public record PluginLink(string Name, string ConfigurationUrl);
+public record PluginLink(string Name, string SystemName, string ConfigurationUrl);
 
 public record OrderListModel(IList<Order> Orders, IList<PluginLink> Plugins);
 
@@ -37,7 +37,7 @@ public class AdminController : Controller
     [HttpGet("List")]
     public async Task<IActionResult> Orders() =>
         View(new OrderListModel(await _orderService.SearchOrdersAsync(),
-            _pluginManager.LoadInstalled<IPaymentMethod>().Select(p => new PluginLink(p.PluginDescriptor.FriendlyName, p.GetConfigurationPageUrl())).ToList()));
+            _pluginManager.LoadInstalled<IPaymentMethod>().Select(p => new PluginLink(p.PluginDescriptor.FriendlyName, p.PluginDescriptor.SystemName, p.GetConfigurationPageUrl())).ToList()));
 
     /// <summary>The order with its notes and the widgets installed plug-ins give for the order details block.</summary>
     [HttpGet("Edit/{id:int}")]
@@ -82,5 +82,15 @@ public class AdminController : Controller
             _notificationService.ErrorNotification(exception.Message);
         }
         return RedirectToAction(nameof(Order), new { id });
+    }
+
+    /// <summary>Uninstalls a plug-in as the host's plug-in list does: loaded with its descriptor.</summary>
+    [HttpPost("/Admin/Plugin/Uninstall/{systemName}")]
+    public async Task<IActionResult> Uninstall(string systemName)
+    {
+        var descriptor = _pluginManager.Descriptors.First(d => d.SystemName == systemName);
+        await _pluginManager.Load(descriptor).UninstallAsync();
+        _notificationService.SuccessNotification($"{descriptor.FriendlyName} uninstalled");
+        return RedirectToAction(nameof(Orders));
     }
 }
