@@ -99,6 +99,7 @@ public class IyzicoPaymentTests
         });
         Assert.Contains("The plugin has been updated successfully.", html);
         Assert.Contains("value=\"live-key\"", html);
+        Assert.Contains("<option selected=\"selected\" value=\"13\">CATEGORY BASED</option>", html);
         var settings = await shop.SettingsAsync<IyzicoPaymentSettings>();
         Assert.Equal(("live-secret", 20, 5m, true, 13), (settings.SecretKey, settings.ModeId, settings.AdditionalFee, settings.Secure3D, settings.CategoryBased));
         Assert.Equal("{\"1\":\"3\",\"2\":\"6\"}", settings.InstallmentOptions);
@@ -119,9 +120,9 @@ public class IyzicoPaymentTests
         Assert.Equal("VISA", table.GetProperty("cardAssociation").GetString());
         Assert.Equal(0, table.GetProperty("force3D").GetInt32());
         Assert.Equal("Installments are available for your card.", table.GetProperty("message").GetString());
-        // The cash line, then the gateway's lines after its first two (1 and 2 installments).
-        Assert.Equal(new[] { 1, 3, 6, 9, 12 }, Counts(table));
-        Assert.Equal(590m * 1.04m, table.GetProperty("installmentItems")[1].GetProperty("totalAmountValue").GetDecimal());
+        // The cash line, then the gateway's lines after its first (1 installment).
+        Assert.Equal(new[] { 1, 2, 3, 6, 9, 12 }, Counts(table));
+        Assert.Equal(590m * 1.02m, table.GetProperty("installmentItems")[1].GetProperty("totalAmountValue").GetDecimal());
 
         Assert.Equal(new[] { 1 }, Counts(await InstallmentsAsync(shop, "")));
         Assert.Equal(1, (await InstallmentsAsync(shop, Troy[..6])).GetProperty("force3D").GetInt32());
@@ -129,7 +130,7 @@ public class IyzicoPaymentTests
         var settings = await shop.SettingsAsync<IyzicoPaymentSettings>();
         settings.CategoryBased = 6;
         await shop.SaveAsync(settings);
-        Assert.Equal(new[] { 1, 3, 6 }, Counts(await InstallmentsAsync(shop, "411111")));
+        Assert.Equal(new[] { 1, 2, 3, 6 }, Counts(await InstallmentsAsync(shop, "411111")));
 
         settings.Installment = false;
         await shop.SaveAsync(settings);
@@ -144,7 +145,7 @@ public class IyzicoPaymentTests
         settings.CategoryBased = 13;
         settings.InstallmentOptions = "{\"1\":\"9\",\"2\":\"6\"}";
         await shop.SaveAsync(settings);
-        Assert.Equal(new[] { 1, 3, 6 }, Counts(await InstallmentsAsync(shop, "411111")));
+        Assert.Equal(new[] { 1, 2, 3, 6 }, Counts(await InstallmentsAsync(shop, "411111")));
 
         settings.InstallmentOptions = "{\"1\":\"1\",\"2\":\"6\"}";
         await shop.SaveAsync(settings);
@@ -180,6 +181,7 @@ public class IyzicoPaymentTests
     {
         using var shop = new Shop();
         await TradeWithout3DAsync(shop);
+        await shop.RemoveFromCategoriesAsync("Headphones");
         var (url, html) = await PayAsync(shop);
         Assert.StartsWith("/checkout/completed/", url);
         Assert.Contains("Paid", html);
@@ -204,15 +206,20 @@ public class IyzicoPaymentTests
         Assert.Equal("/Checkout/PaymentInfo", url);
         Assert.Contains("Insufficient card limit", html);
         Assert.Empty(await shop.ListAsync<Order>());
-        Assert.Contains("Insufficient card limit", (await shop.ListAsync<IyzicoPaymentPay>())[0].BankErrorMessage);
+        var payment = (await shop.ListAsync<IyzicoPaymentPay>())[0];
+        Assert.Contains("Insufficient card limit", payment.BankErrorMessage);
+        Assert.DoesNotContain(Visa, payment.PaymentInfo + payment.BankRequest);
     }
 
     [Fact]
     public async Task ThreeDSecurePaymentCompletesThroughTheBankPage()
     {
         using var shop = new Shop();
+        await shop.RemoveFromCategoriesAsync("Headphones");
         var (url, bankPage) = await PayAsync(shop, installment: 3);
         Assert.Equal("/PaymentInfo/TreeDContent", url);
+        var payment = Assert.Single(await shop.ListAsync<IyzicoPaymentPay>());
+        Assert.DoesNotContain(Visa, payment.PaymentInfo + payment.BankRequest);
         var (completed, html) = await AnswerBankAsync(shop, bankPage, "success");
         Assert.StartsWith("/checkout/completed/", completed);
         Assert.Contains("Paid", html);
@@ -249,6 +256,22 @@ public class IyzicoPaymentTests
         Assert.Equal("WELCOME10", (await shop.ListAsync<Customer>())[0].DiscountCouponCodes);
     }
 
+    [Fact]
+    public async Task RefusedConfirmationAfterTheBanksSuccessCancelsTheOrderOnce()
+    {
+        using var shop = new Shop();
+        var (_, bankPage) = await PayAsync(shop);
+        var settings = await shop.SettingsAsync<IyzicoPaymentSettings>();
+        settings.ApiKey = "";
+        await shop.SaveAsync(settings);
+        var (_, html) = await AnswerBankAsync(shop, bankPage, "success");
+
+        Assert.Single(Regex.Matches(html, "3d Doğrulaması Sonucu Bir Hata Oldu Yeniden DeneyinizInvalid API key or secret key"));
+        Assert.DoesNotContain("Yeniden Deneyiniz1", html);
+        Assert.Equal(new[] { 2, 1 }, (await shop.ListAsync<ShoppingCartItem>()).Select(i => i.Quantity));
+        Assert.True(Assert.Single(await shop.ListAsync<Order>()).Deleted);
+    }
+
     private static async Task<Order> PaidOrderAsync(Shop shop, int installment = 1)
     {
         await TradeWithout3DAsync(shop);
@@ -266,11 +289,19 @@ public class IyzicoPaymentTests
     public async Task PartialRefundOfAnItemAmountRefundsThatItem()
     {
         using var shop = new Shop();
+        var headphones = (await shop.ListAsync<Nop.Core.Domain.Catalog.Product>())[1];
+        headphones.Price = 240m;
+        await shop.UpdateAsync(headphones);
         var order = await PaidOrderAsync(shop);
         var (_, html) = await RefundAsync(shop, order, 240m, true);
         Assert.Contains("PartiallyRefunded", html);
         var refund = Assert.Single(await shop.ListAsync<IyzicoPaymentRefund>());
         Assert.Equal((240m, (await shop.ListAsync<IyzicoPaymentItem>())[0].PaymentTransactionId), (refund.Amount, refund.PaymentTransactionId));
+
+        (_, html) = await RefundAsync(shop, order, 100m, true);
+        Assert.Contains("Nothing was refunded", html);
+        Assert.Contains("<span id=\"payment-status\">PartiallyRefunded</span>", html);
+        Assert.Single(await shop.ListAsync<IyzicoPaymentRefund>());
     }
 
     [Fact]

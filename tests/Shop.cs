@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Configuration;
+using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Customers;
 using Nop.Data;
 using Nop.Services.Configuration;
@@ -70,6 +71,16 @@ public sealed class Shop : WebApplicationFactory<Program>
         var action = Regex.Match(list, $"<form method=\"post\" action=\"(/Admin/Plugin/Uninstall/{systemName})\"").Groups[1].Value;
         return await PostAsync(action, []);
     }
+
+    /// <summary>Takes the product out of its categories, as a product that was never put in one.</summary>
+    public Task RemoveFromCategoriesAsync(string productName) => WithAsync(async provider =>
+    {
+        var product = await provider.GetRequiredService<IRepository<Product>>().Table.FirstOrDefaultAsync(p => p.Name == productName);
+        var links = provider.GetRequiredService<IRepository<ProductCategory>>();
+        foreach (var link in await links.Table.Where(l => l.ProductId == product.Id).ToListAsync())
+            await links.DeleteAsync(link);
+        return 0;
+    });
 
     public Task<List<T>> ListAsync<T>() where T : Nop.Core.BaseEntity =>
         WithAsync(provider => provider.GetRequiredService<IRepository<T>>().Table.OrderBy(e => e.Id).ToListAsync());

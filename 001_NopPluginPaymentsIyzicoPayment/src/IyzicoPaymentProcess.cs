@@ -150,9 +150,9 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
 
     #region Utilities
 
-    private async Task CancelOrder(Order order, string message = "")
+    private async Task CancelOrder(Order order, string message = null)
     {
-        var discountHistory = await _discountService.GetAllDiscountUsageHistoryAsync(null, order.CustomerId);
+        var discountHistory = await _discountService.GetAllDiscountUsageHistoryAsync(null, order.CustomerId, order.Id);
         if (discountHistory.Count > 0)
         {
             foreach (var history in discountHistory)
@@ -249,8 +249,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     await _storeContext.GetCurrentStoreAsync());
 
             var categories = await _categoryService.GetProductCategoriesByProductIdAsync(orderItem.ProductId);
-            var categoriesName = await categories.SelectAwait(async c =>
-                (await _categoryService.GetCategoryByIdAsync(c.CategoryId)).Name).AggregateAsync((p, n) => p + "," + n);
+            var categoriesName = string.Join(",", await categories.SelectAwait(async c =>
+                (await _categoryService.GetCategoryByIdAsync(c.CategoryId)).Name).ToListAsync());
             return new BasketItem
             {
                 Id = $"{product.Id}",
@@ -269,8 +269,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         {
             var product = await _productService.GetProductByIdAsync(orderItem.ProductId);
             var categories = await _categoryService.GetProductCategoriesByProductIdAsync(orderItem.ProductId);
-            var categoriesName = await categories.SelectAwait(async c =>
-                (await _categoryService.GetCategoryByIdAsync(c.CategoryId)).Name).AggregateAsync((p, n) => p + "," + n);
+            var categoriesName = string.Join(",", await categories.SelectAwait(async c =>
+                (await _categoryService.GetCategoryByIdAsync(c.CategoryId)).Name).ToListAsync());
 
             var (
                 priceWithoutDiscounts,
@@ -354,8 +354,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
             GsmNumber = customer.Phone ?? billingAddress.PhoneNumber,
             IdentityNumber = customer.VatNumber ?? "111111111111",
             Email = customer.Email ?? billingAddress.Email,
-            LastLoginDate = Convert.ToDateTime(customer.LastLoginDateUtc).ToString("yyyy-M-d hh:mm:ff"),
-            RegistrationDate = customer.CreatedOnUtc.ToString("yyyy-M-d  hh:mm:ff"),
+            LastLoginDate = Convert.ToDateTime(customer.LastLoginDateUtc).ToString("yyyy-M-d HH:mm:ss"),
+            RegistrationDate = customer.CreatedOnUtc.ToString("yyyy-M-d  HH:mm:ss"),
             RegistrationAddress = billingAddress.Address1 ?? "Bilinmiyor",
             Ip = customer.LastIpAddress,
             City = billingAddress.City ?? "Bilinmiyor",
@@ -428,7 +428,6 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     BasketId = paymentOrder.BasketId,
                     PaymentChannel = PaymentChannel.WEB.ToString(),
                     PaymentGroup = PaymentGroup.PRODUCT.ToString(),
-                    PaymentCard = paymentCard,
                     Installment = paymentOrder.NumberOfInstallment,
                     PaidPrice = Helpers.ToString(total),
                     Buyer = await BuyerAsync(customer, await _addressService.GetAddressByIdAsync(customer.BillingAddressId.GetValueOrDefault())),
@@ -438,7 +437,9 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     Price = Helpers.ToString(price),
                 };
 
+                // the request is recorded before the card is attached, so no card number or CVC is stored
                 paymentOrder.BankRequest = JsonConvert.SerializeObject(request);
+                request.PaymentCard = paymentCard;
 
                 await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
                 var payment = Payment.Create(request, iyzicoSetting.GetApiContext());
@@ -479,6 +480,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                 {
                     paymentOrder.BankErrorMessage = payment.ErrorMessage;
                     paymentOrder.BankResponse = JsonConvert.SerializeObject(payment);
+                    paymentOrder.PaymentInfo = "";
                     await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
                     result.AddError(payment.ErrorMessage);
                 }
@@ -533,7 +535,6 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     BasketId = paymentOrder.BasketId,
                     PaymentChannel = PaymentChannel.WEB.ToString(),
                     PaymentGroup = PaymentGroup.PRODUCT.ToString(),
-                    PaymentCard = paymentCard,
                     Buyer = await BuyerAsync(customer, await _addressService.GetAddressByIdAsync(customer.BillingAddressId.GetValueOrDefault())),
                     ShippingAddress = await ShippingAddressIyzicoAsync(await _addressService.GetAddressByIdAsync(customer.ShippingAddressId.GetValueOrDefault()), await _addressService.GetAddressByIdAsync(customer.BillingAddressId.GetValueOrDefault())),
                     BillingAddress = await BillingAddressIyzicoAsync(await _addressService.GetAddressByIdAsync(customer.BillingAddressId.GetValueOrDefault())),
@@ -543,9 +544,13 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     CallbackUrl = _webHelper.GetStoreLocation(true) + "PaymentInfo/Handler"
                 };
 
+                // the request is recorded before the card is attached, and the card details are
+                // dropped once the bank has them, so no card number or CVC stays stored
                 paymentOrder.BankRequest = JsonConvert.SerializeObject(request);
+                request.PaymentCard = paymentCard;
                 var payment = ThreedsInitialize.Create(request, iyzicoSetting.GetApiContext());
                 paymentOrder.BankResponse = JsonConvert.SerializeObject(payment);
+                paymentOrder.PaymentInfo = "";
                 await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
                 string orderUrl;
                 if (payment.HtmlContent != null)
@@ -650,10 +655,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                             PaymentTransactionId = paymentItem.PaymentTransactionId,
                             Price = Helpers.ToString(price),
                             Ip = _webHelper.GetCurrentIpAddress(),
-                            Currency = (await _workContext
-                                    .GetWorkingCurrencyAsync())
-                                .CurrencyCode
-                                .GetIyzicoCurrency()
+                            Currency = order.CustomerCurrencyCode.GetIyzicoCurrency()
                         };
                         var refund = Iyzipay.Model.Refund.Create(request, _paymentIyzicoSettings.GetApiContext());
                         if (refund.Status == $"{Status.SUCCESS}")
@@ -671,13 +673,15 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                             result.NewPaymentStatus = PaymentStatus.PartiallyRefunded;
                             paymentOrder.RefundRequest = JsonConvert.SerializeObject(request);
                             await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+                            // one item of this price is refunded, not every item that costs the same
+                            break;
                         }
                     }
                 }
             }
             else
             {
-                if (paymentOrder.PaidDate != null && (paymentOrder.PaidDate.Value.Day == DateTime.UtcNow.Day))
+                if (paymentOrder.PaidDate != null && (paymentOrder.PaidDate.Value.Date == DateTime.UtcNow.Date))
                 {
                     var request = new CreateCancelRequest()
                     {
@@ -731,7 +735,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                             PaymentTransactionId = paymentItem.PaymentTransactionId,
                             Price = Helpers.ToString(refundPrice),
                             Ip = _webHelper.GetCurrentIpAddress(),
-                            Currency = (await _workContext.GetWorkingCurrencyAsync()).CurrencyCode.GetIyzicoCurrency()
+                            Currency = order.CustomerCurrencyCode.GetIyzicoCurrency()
                         };
                         var refund = Iyzipay.Model.Refund.Create(request, _paymentIyzicoSettings.GetApiContext());
                         if (refund.Status == $"{Status.SUCCESS}")
@@ -755,6 +759,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                 }
             }
         }
+        if (result.NewPaymentStatus == PaymentStatus.Pending)
+            result.AddError("Nothing was refunded");
         return result;
     }
 

@@ -246,7 +246,7 @@ public class PaymentInfoController : BasePaymentController
     /// <param name="message"></param>
     private async Task CancelOrder(Order order, string message = "")
     {
-        var discountHistory = await _discountService.GetAllDiscountUsageHistoryAsync(customerId: order.CustomerId);
+        var discountHistory = await _discountService.GetAllDiscountUsageHistoryAsync(customerId: order.CustomerId, orderId: order.Id);
         if (discountHistory.Count > 0)
         {
             foreach (var history in discountHistory)
@@ -317,7 +317,7 @@ public class PaymentInfoController : BasePaymentController
             {
                 OrderId = order.Id,
                 DisplayToCustomer = false,
-                CreatedOnUtc = DateTime.Now,
+                CreatedOnUtc = DateTime.UtcNow,
                 Note = $"Fraud:{threedsPayment.FraudStatus}--Taksit Sayısı:{threedsPayment.Installment}"
             };
             for (var i = 0; i < threedsPayment.PaymentItems.Count; i++)
@@ -361,8 +361,8 @@ public class PaymentInfoController : BasePaymentController
         var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var settings = await _settingService.LoadSettingAsync<IyzicoPaymentSettings>(storeScope);
 
-        ViewBag.InstallmentOptions = InstallmentOptionsAsync(true);
-        ViewBag.LanguageOptions = LanguageOptionsAsync();
+        ViewBag.InstallmentOptions = await InstallmentOptionsAsync(true);
+        ViewBag.LanguageOptions = await LanguageOptionsAsync();
         var model = new ConfigurationModel
         {
             SecretKey = settings.SecretKey,
@@ -399,7 +399,7 @@ public class PaymentInfoController : BasePaymentController
             model.CategoryBased_OverrideForStore =
                 await _settingService.SettingExistsAsync(settings, x => x.CategoryBased, storeScope);
         }
-        ViewBag.InstallmentOptions = InstallmentOptionsAsync(true);
+        ViewBag.InstallmentOptions = await InstallmentOptionsAsync(true);
         return View("~/Plugins/Payments.IyzicoPayment/Views/Configure.cshtml", model);
     }
 
@@ -613,7 +613,7 @@ public class PaymentInfoController : BasePaymentController
             {
                 foreach (var (item, index) in response.InstallmentDetails[0].InstallmentPrices.Select((item, index) => (item, index)))
                 {
-                    if (!installments.Contains(Convert.ToInt32(item.InstallmentNumber)) || index <= 1)
+                    if (!installments.Contains(Convert.ToInt32(item.InstallmentNumber)) || index == 0)
                         continue;
                     installmentInfo.InstallmentItems.Add(new InstallmentViewModel.InstallmentItem
                     {
@@ -658,7 +658,8 @@ public class PaymentInfoController : BasePaymentController
 
             }
         }
-        await CancelOrder(order, model.mdStatus);
+        else
+            await CancelOrder(order, model.mdStatus);
         return _orderSettings.OnePageCheckoutEnabled ? RedirectToAction("OnePageCheckout", "Checkout") : RedirectToAction("PaymentMethod", "Checkout", new { message = "" });
     }
 
@@ -687,6 +688,8 @@ public class PaymentInfoController : BasePaymentController
             if (response != null) return Content(response, "text/html");
         }
         var paymentOrder = _httpContextAccessor.HttpContext.Session.Get<IyzicoPaymentPay>("PaymentOrder");
+        if (paymentOrder is null)
+            return RedirectToAction("Cart", "ShoppingCart");
         var order = await _orderService.GetOrderByGuidAsync(paymentOrder.OrderNumber);
         await CancelOrder(order, "TreeDContent Boş Geldi");
         await _logger.InsertLogAsync(Core.Domain.Logging.LogLevel.Error, "TreeDContent Boş Geldi");

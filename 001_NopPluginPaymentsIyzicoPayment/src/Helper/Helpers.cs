@@ -117,8 +117,8 @@ public static class Helpers
         // Spaces are stripped from keys so values pasted with stray whitespace still authenticate.
         return new Options
         {
-            ApiKey = paymentIyzicoSettings.ApiKey.Trim().Replace(" ", string.Empty) ?? string.Empty,
-            SecretKey = paymentIyzicoSettings.SecretKey.Trim().Replace(" ", string.Empty) ?? string.Empty,
+            ApiKey = paymentIyzicoSettings.ApiKey?.Trim().Replace(" ", string.Empty) ?? string.Empty,
+            SecretKey = paymentIyzicoSettings.SecretKey?.Trim().Replace(" ", string.Empty) ?? string.Empty,
             BaseUrl = paymentIyzicoSettings.ModeId == 10
                 ? "https://sandbox-api.iyzipay.com"
                 : "https://api.iyzipay.com"

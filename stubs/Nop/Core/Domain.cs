@@ -225,6 +225,7 @@ namespace Nop.Core.Domain.Orders
         public decimal OrderSubtotalInclTax { get; set; }
         public decimal PaymentMethodAdditionalFeeInclTax { get; set; }
         public decimal OrderTotal { get; set; }
+        public string CustomerCurrencyCode { get; set; }
         public decimal RefundedAmount { get; set; }
         public string AuthorizationTransactionId { get; set; }
         public string AuthorizationTransactionCode { get; set; }

@@ -270,6 +270,7 @@ namespace Nop.Services.Orders
                 OrderSubtotalInclTax = subTotal,
                 PaymentMethodAdditionalFeeInclTax = fee,
                 OrderTotal = processPaymentRequest.OrderTotal,
+                CustomerCurrencyCode = (await _workContext.GetWorkingCurrencyAsync()).CurrencyCode,
                 AuthorizationTransactionId = paymentResult.AuthorizationTransactionId,
                 AllowStoringCreditCardNumber = storeCard,
                 CardType = storeCard ? processPaymentRequest.CreditCardType : string.Empty,

@@ -19,7 +19,7 @@ public class IyzicoPaymentBuilder : NopEntityBuilder<IyzicoPaymentPay>
             .WithColumn(nameof(IyzicoPaymentPay.Id)).AsInt32().Identity().PrimaryKey()
             .WithColumn(nameof(IyzicoPaymentPay.CustomerId)).AsInt32()
             .WithColumn(nameof(IyzicoPaymentPay.BasketId)).AsString(50).NotNullable().Indexed()
-            .WithColumn(nameof(IyzicoPaymentPay.PaymentId)).AsInt32().Nullable()
+            .WithColumn(nameof(IyzicoPaymentPay.PaymentId)).AsString(50).Nullable()
             .WithColumn(nameof(IyzicoPaymentPay.Email)).AsString().Nullable()
             .WithColumn(nameof(IyzicoPaymentPay.StatusId)).AsString(50).Nullable()
             .WithColumn(nameof(IyzicoPaymentPay.PaymentInfo)).AsString(int.MaxValue).Nullable()
