@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.DependencyInjection;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Localization;
@@ -85,8 +86,10 @@ public class PaymentIyzicoTests
         });
         Assert.Contains("The plugin has been updated successfully.", html);
         Assert.Contains("Sonraki sayfada ödeyin", html);
+        Assert.Contains("<option selected=\"selected\" value=\"13\">CATEGORY BASED</option>", html);
         var settings = await shop.SettingsAsync<PaymentIyzicoSettings>();
         Assert.Equal(("live-key", 20, true, 13, number), (settings.ApiKey, settings.ModeId, settings.Popup, settings.Installment, settings.NopCommerceNumber));
+        Assert.Equal("Pay on the next page", settings.PaymentInfo);
         Assert.Equal("{\"1\":\"3\",\"2\":\"6\"}", settings.InstallmentOptions);
         Assert.Contains(await shop.ListAsync<LocalizedProperty>(), p => p.LanguageId == 2 && p.LocaleValue == "Sonraki sayfada ödeyin");
 
@@ -119,6 +122,7 @@ public class PaymentIyzicoTests
     public async Task HostedFormIsOpenedForThePlacedOrder()
     {
         using var shop = new Shop();
+        await shop.RemoveFromCategoriesAsync("Headphones");
         var (url, html) = await CheckoutAsync(shop);
         Assert.Equal("/PaymentIyzico/PaymentInfo", url);
         Assert.Contains("Amount to pay: 590.00 TRY", html);
@@ -177,7 +181,9 @@ public class PaymentIyzicoTests
         await CheckoutAsync(shop);
         Assert.Null((await shop.ListAsync<Customer>())[0].DiscountCouponCodes);
 
-        var (_, html) = await shop.GetAsync("/PaymentIyzico/CancelOrder");
+        var cancel = await shop.WithAsync(provider => Task.FromResult(provider.GetRequiredService<LinkGenerator>()
+            .GetPathByRouteValues(PaymentIyzicoDefaults.CancelOrderRouteName, null)));
+        var (_, html) = await shop.GetAsync(cancel);
         Assert.Contains("<h1>Shopping cart</h1>", html);
         Assert.Equal(new[] { 2, 1 }, (await shop.ListAsync<ShoppingCartItem>()).Select(i => i.Quantity));
         Assert.Equal("WELCOME10", (await shop.ListAsync<Customer>())[0].DiscountCouponCodes);
@@ -254,6 +260,7 @@ public class PaymentIyzicoTests
         Assert.Equal(new[] { 1 }, await EnabledAsync(1));
         Assert.Equal(new[] { 1, 2, 3, 6 }, await EnabledAsync(6));
         Assert.Equal(new[] { 1, 2, 3 }, await EnabledAsync(13, "{\"1\":\"6\",\"2\":\"3\"}"));
+        Assert.Equal(new[] { 1, 2, 3, 6, 9 }, await EnabledAsync(13, "not json"));
     }
 
     [Fact]

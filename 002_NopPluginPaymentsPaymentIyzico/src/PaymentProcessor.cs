@@ -636,10 +636,11 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// <returns>A task that represents the asynchronous operation</returns>
     public override async Task UninstallAsync()
     {
-        // Resources are removed by name prefix, so every key beginning with either string is
+        // Resources are removed by name prefix, so every key beginning with one of these strings is
         // deleted, whatever its language.
         await _localizationService.DeleteLocaleResourcesAsync("Enums.Nop.Plugin.Payments.PaymentIyzico");
         await _localizationService.DeleteLocaleResourcesAsync("plugins.payments.PaymentIyzico");
+        await _localizationService.DeleteLocaleResourcesAsync("Admin.Plugins.Payments.PaymentIyzico");
 
         // Settings are deleted before the notice is queued. Once they are gone, a later reinstall
         // starts from the defaults in InstallAsync again.

@@ -260,7 +260,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
                 PaidPrice = order.OrderTotal,
                 Installment = 0,
                 Token = token,
-                CreatedOnUtc = DateTime.Now
+                CreatedOnUtc = DateTime.UtcNow
             };
             await _iyzicoPaymentRepository.InsertAsync(iyzicoPayment);
 
@@ -276,7 +276,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
                     Price = orderItem.UnitPriceInclTax,
                     PaidPrice = orderItem.PriceInclTax,
                     Type = product.IsShipEnabled ? $"{BasketItemType.PHYSICAL}" : $"{BasketItemType.VIRTUAL}",
-                    CreatedOnUtc = DateTime.Now
+                    CreatedOnUtc = DateTime.UtcNow
                 });
             }
         }
@@ -295,8 +295,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
 
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var settings = await _settingService.LoadSettingAsync<PaymentIyzicoSettings>(storeScope);
-            ViewBag.InstallmentOptions = InstallmentOptionsAsync(true);
-            ViewBag.LanguageOptions = LanguageOptionsAsync();
+            ViewBag.InstallmentOptions = await InstallmentOptionsAsync(true);
+            ViewBag.LanguageOptions = await LanguageOptionsAsync();
 
             var model = new ConfigurationModel
             {
@@ -348,7 +348,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
                     await _settingService.SettingExistsAsync(settings, x => x.PaymentMethodDescription, storeScope);
             }
 
-            ViewBag.InstallmentOptions = InstallmentOptionsAsync(true);
+            ViewBag.InstallmentOptions = await InstallmentOptionsAsync(true);
 
             return View("~/Plugins/Payments.PaymentIyzico/Views/Configure.cshtml", model);
         }
@@ -407,6 +407,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
             await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.InstallmentOptions, model.InstallmentOption_OverrideForStore, storeScope);
             await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.Language, model.Language_OverrideForStore, storeScope);
             await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.PaymentMethodDescription, model.PaymentMethodDescription_OverrideForStore, storeScope);
+            await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.PaymentInfo, model.PaymentInfo_OverrideForStore, storeScope);
+            await _settingService.SaveSettingOverridablePerStoreAsync(settings, x => x.NopCommerceNumber, true, storeScope);
 
             await _settingService.ClearCacheAsync();
 
@@ -571,6 +573,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
         public async Task<IActionResult> OrderConfirmAsync()
         {
             var orderSession = _httpContextAccessor.HttpContext.Session.Get<Order>("Order");
+            if (orderSession is null)
+                return RedirectToAction("CancelOrder");
 
             var order = await _orderService.GetOrderByIdAsync(orderSession.Id);
 
@@ -593,6 +597,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
         public async Task<IActionResult> CancelOrderAsync()
         {
             var orderSession = _httpContextAccessor.HttpContext.Session.Get<Order>("Order");
+            if (orderSession is null)
+                return _orderSettings.OnePageCheckoutEnabled ? RedirectToRoute("CheckoutOnePage") : RedirectToRoute("CheckoutConfirm");
             var order = await _orderService.GetOrderByIdAsync(orderSession.Id);
             var discountHistory =
                 await _discountService.GetAllDiscountUsageHistoryAsync(customerId: order.CustomerId, orderId: order.Id);
@@ -612,7 +618,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
             await _orderProcessingService.CancelOrderAsync(order, true);
             
             order.PaymentStatus = PaymentStatus.Pending;
-            order.OrderStatus = OrderStatus.Pending;
+            order.OrderStatus = OrderStatus.Cancelled;
             await _orderService.UpdateOrderAsync(order);
 
             _httpContextAccessor.HttpContext.Session.Set<CheckoutFormInitialize>("CheckoutFormInitialize", null);

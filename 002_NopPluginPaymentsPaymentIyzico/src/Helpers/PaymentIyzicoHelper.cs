@@ -17,8 +17,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Helpers
 
             Options options = new Options
             {
-                ApiKey = paymentIyzicoSettings.ApiKey.Trim().Replace(" ", string.Empty) ?? "",
-                SecretKey = paymentIyzicoSettings.SecretKey.Trim().Replace(" ", string.Empty) ?? "",
+                ApiKey = paymentIyzicoSettings.ApiKey?.Trim().Replace(" ", string.Empty) ?? "",
+                SecretKey = paymentIyzicoSettings.SecretKey?.Trim().Replace(" ", string.Empty) ?? "",
                 BaseUrl = paymentIyzicoSettings.ModeId == 10 ? "https://sandbox-api.iyzipay.com" : "https://api.iyzipay.com"
 
 

@@ -25,7 +25,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Infrastructure
                 pattern: "PaymentIyzico/CallbackConfirm",
                 defaults: new { controller = "PaymentIyzico", action = "CallbackConfirm" });
 
-            endpointRouteBuilder.MapControllerRoute(PaymentIyzicoDefaults.CallbackConfirmRouteName,
+            endpointRouteBuilder.MapControllerRoute(PaymentIyzicoDefaults.CancelOrderRouteName,
                 pattern: "PaymentIyzico/CancelOrder",
                 defaults: new { controller = "PaymentIyzico", action = "CancelOrder" });
 

@@ -142,8 +142,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
             return new Iyzipay.Model.Address
             {
                 ContactName = address.FirstName + " " + address.LastName,
-                City = "İstanbul",
-                Country = "Türkiye",
+                City = address.City,
+                Country = country.Name,
                 Description = address.Address1,
                 ZipCode = address.ZipPostalCode,
             };
@@ -184,7 +184,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
                 RegistrationAddress = billingAddress.Address1,
                 Ip = customer.LastIpAddress,
                 City = billingAddress.StateProvinceId.HasValue ? stateProvince.Name : billingAddress.City,
-                Country = "Türkiye",
+                Country = country.Name,
                 ZipCode = billingAddress.ZipPostalCode,
                 GsmNumber = customerGsmNumber
             };
@@ -210,10 +210,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
                     return category.Name;
                 });
 
-                // AggregateAsync without a seed throws InvalidOperationException on an empty
-                // sequence. Every product in the order must therefore belong to at least one
-                // category.
-                var productCategoriesString = await categoriesName.AggregateAsync((p, n) => p + "," + n);
+                // A product in no category gets an empty name.
+                var productCategoriesString = string.Join(",", await categoriesName.ToListAsync());
 
                 // The line price is the line total after its discount. For example, a unit price
                 // of 10.00, quantity 3 and discount 5.00 give "25.00".
@@ -232,7 +230,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
 
         private async Task<bool> IsConfiguredAsync()
         {
-            return await Task.FromResult(!string.IsNullOrEmpty(_paymentIyzicoSettings?.ApiKey) || !string.IsNullOrEmpty(_paymentIyzicoSettings?.SecretKey));
+            return await Task.FromResult(!string.IsNullOrEmpty(_paymentIyzicoSettings?.ApiKey) && !string.IsNullOrEmpty(_paymentIyzicoSettings?.SecretKey));
         }
 
 
@@ -258,7 +256,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
 
             var ip = _webHelper.GetCurrentIpAddress();
             var locale = PaymentIyzicoHelper.GetLocale((await _workContext.GetWorkingLanguageAsync()).UniqueSeoCode);
-            var currency = PaymentIyzicoHelper.GetIyzicoCurrency((await _workContext.GetWorkingCurrencyAsync()).CurrencyCode);
+            var currency = PaymentIyzicoHelper.GetIyzicoCurrency(order.CustomerCurrencyCode);
             var createAmountBasedRefundRequest = new CreateRefundRequest
             {
                 ConversationId = order.CaptureTransactionId ?? "",
@@ -384,7 +382,14 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
             {
                 // In Custom mode, InstallmentOptions is JSON that maps a category id to an
                 // instalment type value. If it is null or invalid JSON, no category matches.
-                var installmentOptions = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<int, int>>(_paymentIyzicoSettings.InstallmentOptions);
+                Dictionary<int, int> installmentOptions = null;
+                try
+                {
+                    installmentOptions = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<int, int>>(_paymentIyzicoSettings.InstallmentOptions ?? "");
+                }
+                catch (Newtonsoft.Json.JsonException)
+                {
+                }
                 var installment = new Dictionary<int, int>();
 
                 foreach (var item in orderItems)
