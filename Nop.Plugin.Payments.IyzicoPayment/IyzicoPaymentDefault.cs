@@ -36,6 +36,6 @@ public class IyzicoPaymentDefault
     
     public static string InstallmentTableStylePath => "~/Plugins/Payments.IyzicoPayment/Content/taksit.css";
     
-    public static string CardCardStylePath => "~/Plugins/Payments.IyzicoPayment/Content/credicart.css";
+    public static string CreditCardStylePath => "~/Plugins/Payments.IyzicoPayment/Content/credicart.css";
    
 }

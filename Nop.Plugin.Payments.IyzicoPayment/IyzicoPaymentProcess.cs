@@ -48,10 +48,10 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
 {
     #region Constructor
 
-    private static readonly string pn = IyzicoPaymentDefault.SystemName;
+    private static readonly string PluginSystemName = IyzicoPaymentDefault.SystemName;
     private readonly ILocalizationService _localizationService;
     private readonly ISettingService _settingService;
-    private readonly IyzicoPaymentSettings _paymentIyzicoSettings;
+    private readonly IyzicoPaymentSettings _iyzicoPaymentSettings;
     private readonly IWebHelper _webHelper;
     private readonly IQueuedEmailService _queuedEmailService;
     private readonly EmailAccountSettings _emailAccountSettings;
@@ -62,9 +62,9 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
     private readonly IUrlHelperFactory _urlHelperFactory;
     private readonly IOrderTotalCalculationService _orderTotalCalculationService;
     private readonly ILanguageService _languageService;
-    private readonly IRepository<IyzicoPaymentPay> _paymentIyzicoPayRepository;
-    private readonly IRepository<IyzicoPaymentItem> _paymentIyzicoItemRepository;
-    private readonly IRepository<IyzicoPaymentRefund> _paymentIyzicoRefundRepository;
+    private readonly IRepository<IyzicoPaymentPay> _iyzicoPaymentPayRepository;
+    private readonly IRepository<IyzicoPaymentItem> _iyzicoPaymentItemRepository;
+    private readonly IRepository<IyzicoPaymentRefund> _iyzicoPaymentRefundRepository;
     private readonly ILogger _logger;
     private readonly IDiscountService _discountService;
     private readonly ICustomerService _customerService;
@@ -83,7 +83,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
 
     public IyzicoPaymentProcess(ILocalizationService localizationService,
         ISettingService settingService,
-        IyzicoPaymentSettings paymentIyzicoSettings,
+        IyzicoPaymentSettings iyzicoPaymentSettings,
         IWebHelper webHelper,
         IQueuedEmailService queuedEmailService,
         EmailAccountSettings emailAccountSettings,
@@ -94,7 +94,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         IUrlHelperFactory urlHelperFactory,
         IOrderTotalCalculationService orderTotalCalculationService,
         ILanguageService languageService,
-        IRepository<IyzicoPaymentPay> paymentIyzicoPayRepository,
+        IRepository<IyzicoPaymentPay> iyzicoPaymentPayRepository,
         ILogger logger,
         IDiscountService discountService,
         ICustomerService customerService,
@@ -109,13 +109,13 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         IShoppingCartService shoppingCartService,
         IOrderService orderService,
         IAddressService addressService,
-        IRepository<IyzicoPaymentItem> paymentIyzicoItemRepository,
-        IRepository<IyzicoPaymentRefund> paymentIyzicoRefundRepository,
+        IRepository<IyzicoPaymentItem> iyzicoPaymentItemRepository,
+        IRepository<IyzicoPaymentRefund> iyzicoPaymentRefundRepository,
         ICurrencyService currencyService)
     {
         _localizationService = localizationService;
         _settingService = settingService;
-        _paymentIyzicoSettings = paymentIyzicoSettings;
+        _iyzicoPaymentSettings = iyzicoPaymentSettings;
         _webHelper = webHelper;
         _queuedEmailService = queuedEmailService;
         _emailAccountSettings = emailAccountSettings;
@@ -126,7 +126,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         _urlHelperFactory = urlHelperFactory;
         _orderTotalCalculationService = orderTotalCalculationService;
         _languageService = languageService;
-        _paymentIyzicoPayRepository = paymentIyzicoPayRepository;
+        _iyzicoPaymentPayRepository = iyzicoPaymentPayRepository;
         _logger = logger;
         _discountService = discountService;
         _customerService = customerService;
@@ -140,8 +140,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         _shoppingCartService = shoppingCartService;
         _orderService = orderService;
         _addressService = addressService;
-        _paymentIyzicoItemRepository = paymentIyzicoItemRepository;
-        _paymentIyzicoRefundRepository = paymentIyzicoRefundRepository;
+        _iyzicoPaymentItemRepository = iyzicoPaymentItemRepository;
+        _iyzicoPaymentRefundRepository = iyzicoPaymentRefundRepository;
         _currencyService = currencyService;
         _workContext = workContext;
     }
@@ -179,8 +179,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
             CreatedOnUtc = DateTime.UtcNow,
             EmailAccountId = _emailAccountSettings.DefaultEmailAccountId,
             Priority = QueuedEmailPriority.Low,
-            Subject = "Plugin " + (install ? "installation" : "uninstall") + " notification " + pn,
-            Body = $@"<p><a href=""{(await _storeContext.GetCurrentStoreAsync()).Url}"">{(await _storeContext.GetCurrentStoreAsync()).Name}</a>&nbsp;</p><p>Plugin {pn} has been {(install ? "installed" : "uninstall")} </p>",
+            Subject = "Plugin " + (install ? "installation" : "uninstall") + " notification " + PluginSystemName,
+            Body = $@"<p><a href=""{(await _storeContext.GetCurrentStoreAsync()).Url}"">{(await _storeContext.GetCurrentStoreAsync()).Name}</a>&nbsp;</p><p>Plugin {PluginSystemName} has been {(install ? "installed" : "uninstall")} </p>",
             To = "notifications@plugin-support.example",
             ToName = "Plugin Support",
             From = emailAccount.Email,
@@ -395,7 +395,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         var paymentOrder = _httpContextAccessor.HttpContext.Session.Get<IyzicoPaymentPay>("PaymentOrder");
 
         paymentOrder.OrderNumber = processPaymentRequest.OrderGuid;
-        await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+        await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
         _httpContextAccessor.HttpContext.Session.Set("PaymentOrder", paymentOrder);
 
         var installmentInfo = _httpContextAccessor.HttpContext.Session.Get<InstallmentViewModel>("InstallmentViewModel");
@@ -441,7 +441,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                 paymentOrder.BankRequest = JsonConvert.SerializeObject(request);
                 request.PaymentCard = paymentCard;
 
-                await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+                await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
                 var payment = Payment.Create(request, iyzicoSetting.GetApiContext());
 
                 if (payment.Status.Equals("success"))
@@ -454,17 +454,17 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     paymentOrder.BankRequest = "";
                     paymentOrder.BankResponse = "";
                     paymentOrder.MarkAsPaid(DateTime.UtcNow);
-                    await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
-                    var paymentItem = await _paymentIyzicoItemRepository.Table
+                    await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
+                    var paymentItems = await _iyzicoPaymentItemRepository.Table
                         .Where(py => py.IyzicoPaymentPayId == paymentOrder.Id).ToListAsync();
-                    foreach (var item in paymentItem)
+                    foreach (var item in paymentItems)
                     {
                         foreach (var paymentPaymentItem in payment.PaymentItems)
                         {
                             if (item.ProductId == int.Parse(paymentPaymentItem.ItemId))
                             {
                                 item.PaymentTransactionId = paymentPaymentItem.PaymentTransactionId;
-                                await _paymentIyzicoItemRepository.UpdateAsync(item);
+                                await _iyzicoPaymentItemRepository.UpdateAsync(item);
                             }
                         }
                     }
@@ -481,7 +481,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     paymentOrder.BankErrorMessage = payment.ErrorMessage;
                     paymentOrder.BankResponse = JsonConvert.SerializeObject(payment);
                     paymentOrder.PaymentInfo = "";
-                    await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+                    await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
                     result.AddError(payment.ErrorMessage);
                 }
             }
@@ -507,7 +507,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
             var iyzicoSetting = await _settingService.LoadSettingAsync<IyzicoPaymentSettings>();
             if (postProcessPaymentRequest.Order.PaymentStatus == PaymentStatus.Paid)
                 return;
-            var paymentOrder = await _paymentIyzicoPayRepository.Table.Where(paymentPay =>
+            var paymentOrder = await _iyzicoPaymentPayRepository.Table.Where(paymentPay =>
                 paymentPay.OrderNumber == postProcessPaymentRequest.Order.OrderGuid).FirstOrDefaultAsync();
             if (paymentOrder.StatusId != 30)
             {
@@ -551,7 +551,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                 var payment = ThreedsInitialize.Create(request, iyzicoSetting.GetApiContext());
                 paymentOrder.BankResponse = JsonConvert.SerializeObject(payment);
                 paymentOrder.PaymentInfo = "";
-                await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+                await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
                 string orderUrl;
                 if (payment.HtmlContent != null)
                 {
@@ -602,7 +602,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
     public async Task<decimal> GetAdditionalHandlingFeeAsync(IList<ShoppingCartItem> cart)
     {
         return await _orderTotalCalculationService.CalculatePaymentAdditionalFeeAsync(cart,
-            _paymentIyzicoSettings.AdditionalFee, _paymentIyzicoSettings.AdditionalFeePercentage);
+            _iyzicoPaymentSettings.AdditionalFee, _iyzicoPaymentSettings.AdditionalFeePercentage);
     }
 
     /// <summary>
@@ -631,7 +631,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
     {
         var result = new RefundPaymentResult();
         var order = refundPaymentRequest.Order;
-        var payment = await _paymentIyzicoPayRepository.Table
+        var payment = await _iyzicoPaymentPayRepository.Table
             .Where(py => py.OrderNumber == order.OrderGuid).FirstOrDefaultAsync();
         var paymentOrder = payment;
         if (paymentOrder != null)
@@ -639,7 +639,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
             if (refundPaymentRequest.IsPartialRefund)
             {
                 var price = refundPaymentRequest.AmountToRefund;
-                var paymentItems = await _paymentIyzicoItemRepository.Table
+                var paymentItems = await _iyzicoPaymentItemRepository.Table
                     .Where(py => py.IyzicoPaymentPayId == paymentOrder.Id).ToListAsync();
                 foreach (var paymentItem in paymentItems)
                 {
@@ -657,7 +657,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                             Ip = _webHelper.GetCurrentIpAddress(),
                             Currency = order.CustomerCurrencyCode.GetIyzicoCurrency()
                         };
-                        var refund = Iyzipay.Model.Refund.Create(request, _paymentIyzicoSettings.GetApiContext());
+                        var refund = Iyzipay.Model.Refund.Create(request, _iyzicoPaymentSettings.GetApiContext());
                         if (refund.Status == $"{Status.SUCCESS}")
                         {
                             var refundOrder = new IyzicoPaymentRefund
@@ -669,10 +669,10 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                                 OrderId = order.Id,
                                 PaymentTransactionId = refund.PaymentTransactionId
                             };
-                            await _paymentIyzicoRefundRepository.InsertAsync(refundOrder);
+                            await _iyzicoPaymentRefundRepository.InsertAsync(refundOrder);
                             result.NewPaymentStatus = PaymentStatus.PartiallyRefunded;
                             paymentOrder.RefundRequest = JsonConvert.SerializeObject(request);
-                            await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+                            await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
                             // one item of this price is refunded, not every item that costs the same
                             break;
                         }
@@ -690,7 +690,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                         PaymentId = paymentOrder.PaymentId,
                         Ip = _webHelper.GetCurrentIpAddress()
                     };
-                    var cancel = Cancel.Create(request, _paymentIyzicoSettings.GetApiContext());
+                    var cancel = Cancel.Create(request, _iyzicoPaymentSettings.GetApiContext());
 
                     if (cancel.Status == $"{Status.SUCCESS}")
                     {
@@ -703,16 +703,16 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                             OrderId = order.Id,
                             PaymentTransactionId = cancel.PaymentId
                         };
-                        await _paymentIyzicoRefundRepository.InsertAsync(cancelRefund);
+                        await _iyzicoPaymentRefundRepository.InsertAsync(cancelRefund);
                         paymentOrder.RefundRequest = JsonConvert.SerializeObject(request);
-                        await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+                        await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
 
                         result.NewPaymentStatus = PaymentStatus.Refunded;
                     }
                 }
                 else
                 {
-                    var paymentItems = await _paymentIyzicoItemRepository.Table
+                    var paymentItems = await _iyzicoPaymentItemRepository.Table
                         .Where(py => py.IyzicoPaymentPayId == paymentOrder.Id).ToListAsync();
                     decimal total = 0;
                     if (paymentOrder.PaidPrice != null) total = paymentOrder.PaidPrice.Value;
@@ -737,7 +737,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                             Ip = _webHelper.GetCurrentIpAddress(),
                             Currency = order.CustomerCurrencyCode.GetIyzicoCurrency()
                         };
-                        var refund = Iyzipay.Model.Refund.Create(request, _paymentIyzicoSettings.GetApiContext());
+                        var refund = Iyzipay.Model.Refund.Create(request, _iyzicoPaymentSettings.GetApiContext());
                         if (refund.Status == $"{Status.SUCCESS}")
                         {
                             var refundOrder = new IyzicoPaymentRefund
@@ -749,11 +749,11 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                                 OrderId = order.Id,
                                 PaymentTransactionId = refund.PaymentTransactionId
                             };
-                            await _paymentIyzicoRefundRepository.InsertAsync(refundOrder);
+                            await _iyzicoPaymentRefundRepository.InsertAsync(refundOrder);
 
                             result.NewPaymentStatus = PaymentStatus.Refunded;
                             paymentOrder.RefundRequest = JsonConvert.SerializeObject(request);
-                            await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+                            await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
                         }
                     }
                 }
@@ -871,7 +871,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         }
 
         paymentOrder.PaymentInfo = JsonConvert.SerializeObject(processPaymentRequest);
-        await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
+        await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
         _httpContextAccessor.HttpContext.Session.Set("PaymentOrder", paymentOrder);
         return await Task.FromResult(processPaymentRequest);
     }

@@ -28,13 +28,13 @@ public class PaymentInfoComponent : ViewComponent
     private readonly ICurrencyService _currencyService;
     private readonly IProductService _productService;
     private readonly IPriceCalculationService _priceCalculationService;
-    private readonly IRepository<IyzicoPaymentPay> _paymentIyzicoPayRepository;
-    private readonly IRepository<IyzicoPaymentItem> _paymentIyzicoItemRepository;
+    private readonly IRepository<IyzicoPaymentPay> _iyzicoPaymentPayRepository;
+    private readonly IRepository<IyzicoPaymentItem> _iyzicoPaymentItemRepository;
 
     public PaymentInfoComponent(IShoppingCartService shoppingCartService, IWorkContext workContext, IStoreContext storeContext,
         IOrderTotalCalculationService orderTotalCalculationService, ICurrencyService currencyService, IProductService productService,
-        IPriceCalculationService priceCalculationService, IRepository<IyzicoPaymentPay> paymentIyzicoPayRepository,
-        IRepository<IyzicoPaymentItem> paymentIyzicoItemRepository)
+        IPriceCalculationService priceCalculationService, IRepository<IyzicoPaymentPay> iyzicoPaymentPayRepository,
+        IRepository<IyzicoPaymentItem> iyzicoPaymentItemRepository)
     {
         _shoppingCartService = shoppingCartService;
         _workContext = workContext;
@@ -43,8 +43,8 @@ public class PaymentInfoComponent : ViewComponent
         _currencyService = currencyService;
         _productService = productService;
         _priceCalculationService = priceCalculationService;
-        _paymentIyzicoPayRepository = paymentIyzicoPayRepository;
-        _paymentIyzicoItemRepository = paymentIyzicoItemRepository;
+        _iyzicoPaymentPayRepository = iyzicoPaymentPayRepository;
+        _iyzicoPaymentItemRepository = iyzicoPaymentItemRepository;
     }
 
     public async Task<IViewComponentResult> InvokeAsync()
@@ -65,14 +65,14 @@ public class PaymentInfoComponent : ViewComponent
             PaidPrice = total
         };
         paymentOrder.MarkAsCreated();
-        await _paymentIyzicoPayRepository.InsertAsync(paymentOrder);
+        await _iyzicoPaymentPayRepository.InsertAsync(paymentOrder);
 
         foreach (var item in cart)
         {
             var product = await _productService.GetProductByIdAsync(item.ProductId);
             var (_, finalPrice, _, _) = await _priceCalculationService.GetFinalPriceAsync(product, customer, store);
             var linePrice = Math.Round(await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(finalPrice, currency) * item.Quantity, 2);
-            await _paymentIyzicoItemRepository.InsertAsync(new IyzicoPaymentItem
+            await _iyzicoPaymentItemRepository.InsertAsync(new IyzicoPaymentItem
             {
                 IyzicoPaymentPayId = paymentOrder.Id,
                 ProductId = item.ProductId,

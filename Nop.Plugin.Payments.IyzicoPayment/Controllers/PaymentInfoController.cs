@@ -52,15 +52,15 @@ public class PaymentInfoController : BasePaymentController
     private readonly INotificationService _notificationService;
     private readonly ILogger _logger;
     private readonly OrderSettings _orderSettings;
-    private readonly IRepository<IyzicoPaymentPay> _paymentIyzicoPayRepository;
-    private readonly IRepository<IyzicoPaymentItem> _paymentItemRepository;
+    private readonly IRepository<IyzicoPaymentPay> _iyzicoPaymentPayRepository;
+    private readonly IRepository<IyzicoPaymentItem> _iyzicoPaymentItemRepository;
     private readonly ISettingService _settingService;
     private readonly Services.Localization.ILanguageService _languageService;
     #endregion
 
 
     #region Ctr
-    public PaymentInfoController(IShoppingCartService shoppingCartService, IWorkContext workContext, IStoreContext storeContext, IOrderTotalCalculationService orderTotalCalculationService, ICurrencyService currencyService, IyzicoPaymentSettings iyzicoPaymentSettings, IHttpContextAccessor httpContextAccessor, Services.Localization.ILocalizationService localizationService, ICategoryService categoryService, IOrderService orderService, IDiscountService discountService, Services.Customers.ICustomerService customerService, IOrderProcessingService orderProcessingService, INotificationService notificationService, ILogger logger, OrderSettings orderSettings, IRepository<IyzicoPaymentPay> paymentIyzicoPayRepository, IRepository<IyzicoPaymentItem> paymentItemRepository, IPermissionService permissionService, ISettingService settingService, Services.Localization.ILanguageService languageService)
+    public PaymentInfoController(IShoppingCartService shoppingCartService, IWorkContext workContext, IStoreContext storeContext, IOrderTotalCalculationService orderTotalCalculationService, ICurrencyService currencyService, IyzicoPaymentSettings iyzicoPaymentSettings, IHttpContextAccessor httpContextAccessor, Services.Localization.ILocalizationService localizationService, ICategoryService categoryService, IOrderService orderService, IDiscountService discountService, Services.Customers.ICustomerService customerService, IOrderProcessingService orderProcessingService, INotificationService notificationService, ILogger logger, OrderSettings orderSettings, IRepository<IyzicoPaymentPay> iyzicoPaymentPayRepository, IRepository<IyzicoPaymentItem> iyzicoPaymentItemRepository, IPermissionService permissionService, ISettingService settingService, Services.Localization.ILanguageService languageService)
     {
         _shoppingCartService = shoppingCartService;
         _workContext = workContext;
@@ -78,8 +78,8 @@ public class PaymentInfoController : BasePaymentController
         _notificationService = notificationService;
         _logger = logger;
         _orderSettings = orderSettings;
-        _paymentIyzicoPayRepository = paymentIyzicoPayRepository;
-        _paymentItemRepository = paymentItemRepository;
+        _iyzicoPaymentPayRepository = iyzicoPaymentPayRepository;
+        _iyzicoPaymentItemRepository = iyzicoPaymentItemRepository;
         _permissionService = permissionService;
         _settingService = settingService;
         _languageService = languageService;
@@ -273,7 +273,7 @@ public class PaymentInfoController : BasePaymentController
     private async Task<bool> ProcessThePayment(Order order, Secure3DHandler model)
     {
         var result = false;
-        var paymentOrder = await _paymentIyzicoPayRepository.Table.Where(p => p.OrderNumber == order.OrderGuid)
+        var paymentOrder = await _iyzicoPaymentPayRepository.Table.Where(p => p.OrderNumber == order.OrderGuid)
             .FirstOrDefaultAsync();
 
         var request = new CreateThreedsPaymentRequest
@@ -302,8 +302,8 @@ public class PaymentInfoController : BasePaymentController
             paymentOrder.BankResponse = JsonConvert.SerializeObject(threedsPayment);
             paymentOrder.BankErrorMessage = "";
             paymentOrder.BankRequest = "";
-            await _paymentIyzicoPayRepository.UpdateAsync(paymentOrder);
-            var paymentItems = await _paymentItemRepository.Table.Where(py => py.IyzicoPaymentPayId == paymentOrder.Id)
+            await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
+            var paymentItems = await _iyzicoPaymentItemRepository.Table.Where(py => py.IyzicoPaymentPayId == paymentOrder.Id)
                 .ToListAsync();
             foreach (var item in threedsPayment.PaymentItems)
             {
@@ -311,7 +311,7 @@ public class PaymentInfoController : BasePaymentController
                 if (paymentItem is null)
                     continue;
                 paymentItem.PaymentTransactionId = item.PaymentTransactionId;
-                await _paymentItemRepository.UpdateAsync(paymentItem);
+                await _iyzicoPaymentItemRepository.UpdateAsync(paymentItem);
             }
             var orderNote = new OrderNote
             {
@@ -442,9 +442,9 @@ public class PaymentInfoController : BasePaymentController
             {
                 if (!item.ToString().Contains("CategoryInstallment", StringComparison.Ordinal))
                     continue;
-                var startIf = item.ToString().IndexOf("[", StringComparison.Ordinal) + 1;
-                var finishIf = item.ToString().IndexOf("]", StringComparison.Ordinal);
-                var categoryId = item.ToString().Substring(startIf, finishIf - startIf);
+                var startIndex = item.ToString().IndexOf("[", StringComparison.Ordinal) + 1;
+                var endIndex = item.ToString().IndexOf("]", StringComparison.Ordinal);
+                var categoryId = item.ToString().Substring(startIndex, endIndex - startIndex);
 
                 list.Add(categoryId, collection[item]);
             }
@@ -704,8 +704,8 @@ public class PaymentInfoController : BasePaymentController
         var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
         var categoryInstallment = new CategoryInstallmentOption();
         var categories = new List<CategoryOption>();
-        var getAllCategories = await _categoryService.GetAllCategoriesAsync();
-        foreach (var item in getAllCategories)
+        var allCategories = await _categoryService.GetAllCategoriesAsync();
+        foreach (var item in allCategories)
         {
             var category = new CategoryOption
             {

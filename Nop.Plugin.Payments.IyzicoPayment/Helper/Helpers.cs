@@ -110,16 +110,16 @@ public static class Helpers
     /// <summary>
     /// Creates Iyzipay api context
     /// </summary>
-    /// <param name="paymentIyzicoSettings">Iyzico Payment Settings</param>
+    /// <param name="iyzicoPaymentSettings">Iyzico Payment Settings</param>
     /// <returns>API Context</returns>
-    public static Options GetApiContext(this IyzicoPaymentSettings paymentIyzicoSettings)
+    public static Options GetApiContext(this IyzicoPaymentSettings iyzicoPaymentSettings)
     {
         // Spaces are stripped from keys so values pasted with stray whitespace still authenticate.
         return new Options
         {
-            ApiKey = paymentIyzicoSettings.ApiKey?.Trim().Replace(" ", string.Empty) ?? string.Empty,
-            SecretKey = paymentIyzicoSettings.SecretKey?.Trim().Replace(" ", string.Empty) ?? string.Empty,
-            BaseUrl = paymentIyzicoSettings.ModeId == 10
+            ApiKey = iyzicoPaymentSettings.ApiKey?.Trim().Replace(" ", string.Empty) ?? string.Empty,
+            SecretKey = iyzicoPaymentSettings.SecretKey?.Trim().Replace(" ", string.Empty) ?? string.Empty,
+            BaseUrl = iyzicoPaymentSettings.ModeId == 10
                 ? "https://sandbox-api.iyzipay.com"
                 : "https://api.iyzipay.com"
         };
