@@ -192,9 +192,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
     private async Task<string> RoundAndFormatPriceAsync(decimal value)
     {
         var result = await _priceCalculationService.RoundPriceAsync(value);
-        var result2 = result.ToString("f2",
+        return result.ToString("f2",
             new CultureInfo("en-US"));
-        return result2;
     }
 
     private async Task<decimal> CartItemSumPriceAsync(IList<ShoppingCartItem> cart)
@@ -322,7 +321,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
             shippingAddressIyzico.ZipCode = billingAddress.ZipPostalCode;
         }
 
-        return await Task.FromResult(shippingAddressIyzico);
+        return shippingAddressIyzico;
     }
 
     private async Task<Iyzipay.Model.Address> BillingAddressIyzicoAsync(Address billingAddress)
@@ -341,7 +340,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
             billingAddressIyzico.ZipCode = billingAddress.ZipPostalCode;
         }
 
-        return await Task.FromResult(billingAddressIyzico);
+        return billingAddressIyzico;
     }
 
     private async Task<Buyer> BuyerAsync(Customer customer, Address billingAddress)
@@ -365,7 +364,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
             ZipCode = billingAddress.ZipPostalCode ?? "Bilinmiyor",
         };
 
-        return await Task.FromResult(buyer);
+        return buyer;
     }
 
     #endregion
@@ -491,7 +490,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                     result.AllowStoringCreditCardNumber = true;
             }
         }
-        return await Task.FromResult(result);
+        return result;
     }
 
     /// <summary>
@@ -509,7 +508,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
                 return;
             var paymentOrder = await _iyzicoPaymentPayRepository.Table.Where(paymentPay =>
                 paymentPay.OrderNumber == postProcessPaymentRequest.Order.OrderGuid).FirstOrDefaultAsync();
-            if (paymentOrder.StatusId != 30)
+            if (paymentOrder.StatusId != (int)PaymentStatus.Paid)
             {
                 var customer = await _customerService.GetCustomerByIdAsync(postProcessPaymentRequest.Order.CustomerId);
                 var orderItems = await _orderService.GetOrderItemsAsync(postProcessPaymentRequest.Order.Id);
@@ -581,12 +580,12 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
     /// The task result contains the value true - hide; false - display.
     /// Görev sonucu değer doğru içerir - gizlemek; yanlış - ekran
     /// </returns>
-    public async Task<bool> HidePaymentMethodAsync(IList<ShoppingCartItem> cart)
+    public Task<bool> HidePaymentMethodAsync(IList<ShoppingCartItem> cart)
     {
         //you can put any logic here
         //for example, hide this payment method if all products in the cart are downloadable
         //or hide this payment method if current customer is from certain country
-        return await Task.FromResult(false);
+        return Task.FromResult(false);
     }
 
     /// <summary>
@@ -613,11 +612,11 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
     /// <returns>
     /// A task that represents the asynchronous operation
     /// </returns>
-    public async Task<CapturePaymentResult> CaptureAsync(CapturePaymentRequest capturePaymentRequest)
+    public Task<CapturePaymentResult> CaptureAsync(CapturePaymentRequest capturePaymentRequest)
     {
         var result = new CapturePaymentResult();
         result.Errors = new[] { "Capture method not supported" };
-        return await Task.FromResult(result);
+        return Task.FromResult(result);
     }
 
     /// <summary>
@@ -631,9 +630,8 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
     {
         var result = new RefundPaymentResult();
         var order = refundPaymentRequest.Order;
-        var payment = await _iyzicoPaymentPayRepository.Table
+        var paymentOrder = await _iyzicoPaymentPayRepository.Table
             .Where(py => py.OrderNumber == order.OrderGuid).FirstOrDefaultAsync();
-        var paymentOrder = payment;
         if (paymentOrder != null)
         {
             if (refundPaymentRequest.IsPartialRefund)
@@ -788,14 +786,14 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         return Task.FromResult(result);
     }
 
-    public async Task<CancelRecurringPaymentResult> CancelRecurringPaymentAsync(CancelRecurringPaymentRequest
+    public Task<CancelRecurringPaymentResult> CancelRecurringPaymentAsync(CancelRecurringPaymentRequest
         cancelPaymentRequest)
     {
         var result = new CancelRecurringPaymentResult
         {
             Errors = new[] { "Recurring payment not supported" }
         };
-        return await Task.FromResult(result);
+        return Task.FromResult(result);
     }
 
     public Task<bool> CanRePostProcessPaymentAsync(Order order)
@@ -873,7 +871,7 @@ public class IyzicoPaymentProcess : BasePlugin, IPaymentMethod
         paymentOrder.PaymentInfo = JsonConvert.SerializeObject(processPaymentRequest);
         await _iyzicoPaymentPayRepository.UpdateAsync(paymentOrder);
         _httpContextAccessor.HttpContext.Session.Set("PaymentOrder", paymentOrder);
-        return await Task.FromResult(processPaymentRequest);
+        return processPaymentRequest;
     }
 
     public Type GetPublicViewComponent()

@@ -167,22 +167,22 @@ public class PaymentInfoController : BasePaymentController
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 2,
-                Option = $"{2} Taksit'e Kadar"
+                Option = "2 Taksit'e Kadar"
             });
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 3,
-                Option = $"{3} Taksit'e Kadar"
+                Option = "3 Taksit'e Kadar"
             });
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 6,
-                Option = $"{6} Taksit'e Kadar"
+                Option = "6 Taksit'e Kadar"
             });
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 9,
-                Option = $"{9} Taksit'e Kadar"
+                Option = "9 Taksit'e Kadar"
             });
             if (categoryBased)
             {
@@ -210,22 +210,22 @@ public class PaymentInfoController : BasePaymentController
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 2,
-                Option = $"Up to {2} Installments"
+                Option = "Up to 2 Installments"
             });
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 3,
-                Option = $"Up to {3} Installments"
+                Option = "Up to 3 Installments"
             });
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 6,
-                Option = $"Up to {6} Installments"
+                Option = "Up to 6 Installments"
             });
             installmentOptions.Add(new InstallmentOption
             {
                 Value = 9,
-                Option = $"Up to {9} Installments"
+                Option = "Up to 9 Installments"
             });
             if (categoryBased)
             {
@@ -280,7 +280,7 @@ public class PaymentInfoController : BasePaymentController
         {
             ConversationId = model.conversationId,
             PaymentId = model.paymentId,
-            Locale = Helper.Helpers.GetLocale((await _workContext.GetWorkingCurrencyAsync()).CurrencyCode),
+            Locale = Helpers.GetLocale((await _workContext.GetWorkingCurrencyAsync()).CurrencyCode),
             ConversationData = model.conversationData
         };
 
@@ -440,11 +440,11 @@ public class PaymentInfoController : BasePaymentController
             var list = new Dictionary<string, string>();
             foreach (var item in collection.Keys)
             {
-                if (!item.ToString().Contains("CategoryInstallment", StringComparison.Ordinal))
+                if (!item.Contains("CategoryInstallment", StringComparison.Ordinal))
                     continue;
-                var startIndex = item.ToString().IndexOf("[", StringComparison.Ordinal) + 1;
-                var endIndex = item.ToString().IndexOf("]", StringComparison.Ordinal);
-                var categoryId = item.ToString().Substring(startIndex, endIndex - startIndex);
+                var startIndex = item.IndexOf("[", StringComparison.Ordinal) + 1;
+                var endIndex = item.IndexOf("]", StringComparison.Ordinal);
+                var categoryId = item.Substring(startIndex, endIndex - startIndex);
 
                 list.Add(categoryId, collection[item]);
             }
@@ -620,9 +620,9 @@ public class PaymentInfoController : BasePaymentController
                         Text = string.Format(await _localizationService.GetResourceAsync("Plugins.Payments.IyzicoPayment.Installment"), item.InstallmentNumber),
                         Installment = Convert.ToInt32(item.InstallmentNumber),
                         Amount = item.Price + installmentInfo.CurrencyCode,
-                        AmountValue = Helper.Helpers.ToDecimal(item.Price),
+                        AmountValue = Helpers.ToDecimal(item.Price),
                         TotalAmount = item.TotalPrice + installmentInfo.CurrencyCode,
-                        TotalAmountValue = Helper.Helpers.ToDecimal(item.TotalPrice)
+                        TotalAmountValue = Helpers.ToDecimal(item.TotalPrice)
                     });
                 }
                 installmentInfo.Message = await _localizationService.GetResourceAsync("Plugins.Payments.IyzicoPayment.Installment.Message");

@@ -102,9 +102,7 @@ public static class Helpers
     public static string EncodeExpireMonth(int month)
     {
         // Pads single digits, so 3 becomes "03" and 12 stays "12".
-        var returnString =
-            (month.ToString().Length == 1 ? "0" + month.ToString() : month.ToString()) ?? string.Empty;
-        return returnString;
+        return month.ToString().Length == 1 ? "0" + month.ToString() : month.ToString();
     }
 
     /// <summary>

@@ -20,6 +20,6 @@ public class IyzicoPaymentItemBuilder : NopEntityBuilder<IyzicoPaymentItem>
             .WithColumn(nameof(IyzicoPaymentItem.Price)).AsDecimal().Nullable()
             .WithColumn(nameof(IyzicoPaymentItem.PaidPrice)).AsDecimal().Nullable()
             .WithColumn(nameof(IyzicoPaymentItem.Type)).AsString(50).NotNullable()
-            .WithColumn(nameof(IyzicoPaymentItem.CreatedOnUtc)).AsDateTime().NotNullable().WithDefaultValue(SystemMethods.CurrentDateTime); ;
+            .WithColumn(nameof(IyzicoPaymentItem.CreatedOnUtc)).AsDateTime().NotNullable().WithDefaultValue(SystemMethods.CurrentDateTime);
     }
 }
