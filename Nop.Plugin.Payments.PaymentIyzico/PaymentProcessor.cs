@@ -68,7 +68,7 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// <summary>
     /// This is the system name used in the subject and body of the install and uninstall notices.
     /// </summary>
-    private static string pn = PaymentIyzicoDefaults.SystemName;
+    private static string PluginSystemName = PaymentIyzicoDefaults.SystemName;
 
     #endregion
 
@@ -128,8 +128,8 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
             CreatedOnUtc = DateTime.UtcNow,
             EmailAccountId = _emailAccountSettings.DefaultEmailAccountId,
             Priority = QueuedEmailPriority.Low,
-            Subject = "Plugin " + (install ? "installation" : "uninstall") + " notification " + pn,
-            Body = $"<p><a href=\"{(await _storeContext.GetCurrentStoreAsync()).Url}\">{(await _storeContext.GetCurrentStoreAsync()).Name}</a>&nbsp;</p><p>Plugin " + pn + " has been " + (install ? "installed" : "uninstall") + " </p>",
+            Subject = "Plugin " + (install ? "installation" : "uninstall") + " notification " + PluginSystemName,
+            Body = $"<p><a href=\"{(await _storeContext.GetCurrentStoreAsync()).Url}\">{(await _storeContext.GetCurrentStoreAsync()).Name}</a>&nbsp;</p><p>Plugin " + PluginSystemName + " has been " + (install ? "installed" : "uninstall") + " </p>",
             To = "developer@plugin-vendor.example",
             ToName = "Plugin Developer",
             From = emailAccount.Email,

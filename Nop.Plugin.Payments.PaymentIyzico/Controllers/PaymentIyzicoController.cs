@@ -636,9 +636,9 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
             var categoryInstallment = new CategoryInstallmentOption();
             var categories = new List<CategoryOption>();
-            var getAllCategories = await _categoryService.GetAllCategoriesAsync();
+            var allCategories = await _categoryService.GetAllCategoriesAsync();
 
-            foreach (var item in getAllCategories)
+            foreach (var item in allCategories)
             {
                 var category = new CategoryOption
                 {

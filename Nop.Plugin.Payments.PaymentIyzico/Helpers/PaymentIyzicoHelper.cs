@@ -48,10 +48,10 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Helpers
                 $"{Currency.CHF}"
             };
 
-            var _currencyCode = currencyCode.ToUpper();
+            var selectedCurrency = currencyCode.ToUpper();
 
-            if (supportedCurrencies.Contains(_currencyCode))
-                return _currencyCode;
+            if (supportedCurrencies.Contains(selectedCurrency))
+                return selectedCurrency;
 
             return $"{Currency.TRY}";
         }
