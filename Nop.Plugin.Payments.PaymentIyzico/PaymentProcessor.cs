@@ -18,6 +18,7 @@ using Nop.Core.Domain.Tax;
 using Nop.Core.Http.Extensions;
 using Nop.Data;
 using Nop.Plugin.Payments.PaymentIyzico.Components;
+using Nop.Plugin.Payments.PaymentIyzico.Enums;
 using Nop.Plugin.Payments.PaymentIyzico.Helpers;
 using Nop.Plugin.Payments.PaymentIyzico.Services;
 using Nop.Services.Cms;
@@ -154,11 +155,11 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// A task that represents the asynchronous operation
     /// The task result contains the process payment result
     /// </returns>
-    public async Task<ProcessPaymentResult> ProcessPaymentAsync(ProcessPaymentRequest processPaymentRequest)
+    public Task<ProcessPaymentResult> ProcessPaymentAsync(ProcessPaymentRequest processPaymentRequest)
     {
         // This returns an empty result with no errors, so nopCommerce places the order and leaves
         // the charge to the redirect step. No card data is taken at this point.
-        return await Task.FromResult(new ProcessPaymentResult());
+        return Task.FromResult(new ProcessPaymentResult());
     }
 
     /// <summary>
@@ -206,12 +207,12 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// A task that represents the asynchronous operation
     /// The task result contains true - hide; false - display.
     /// </returns>
-    public async Task<bool> HidePaymentMethodAsync(IList<ShoppingCartItem> cart)
+    public Task<bool> HidePaymentMethodAsync(IList<ShoppingCartItem> cart)
     {
         //you can put any logic here
         //for example, hide this payment method if all products in the cart are downloadable
         //or hide this payment method if current customer is from certain country
-        return await Task.FromResult(false);
+        return Task.FromResult(false);
     }
 
     /// <summary>
@@ -240,11 +241,11 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// A task that represents the asynchronous operation
     /// The task result contains the capture payment result
     /// </returns>
-    public async Task<CapturePaymentResult> CaptureAsync(CapturePaymentRequest capturePaymentRequest)
+    public Task<CapturePaymentResult> CaptureAsync(CapturePaymentRequest capturePaymentRequest)
     {
         // Capture, void and recurring calls return errors instead of throwing, so nopCommerce can
         // show the message and the matching Support flags stay false.
-        return await Task.FromResult(new CapturePaymentResult
+        return Task.FromResult(new CapturePaymentResult
         { Errors = new[] { "Capture method not supported" } });
     }
 
@@ -300,11 +301,11 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// A task that represents the asynchronous operation
     /// The task result contains the result
     /// </returns>
-    public async Task<CancelRecurringPaymentResult> CancelRecurringPaymentAsync(CancelRecurringPaymentRequest cancelPaymentRequest)
+    public Task<CancelRecurringPaymentResult> CancelRecurringPaymentAsync(CancelRecurringPaymentRequest cancelPaymentRequest)
     {
         // Cancelling a recurring payment is refused the same way, since none can be created
         // through this method.
-        return await Task.FromResult(new CancelRecurringPaymentResult { Errors = new[] { "Recurring payment not supported" } });
+        return Task.FromResult(new CancelRecurringPaymentResult { Errors = new[] { "Recurring payment not supported" } });
     }
 
     /// <summary>
@@ -410,8 +411,8 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
             AdditionalFee = 0,
             AdditionalFeePercentage = false,
 
-            Installment = 9,
-            ModeId = 10,
+            Installment = (int)PaymentIyzicoInstallmentType.x9,
+            ModeId = (int)ModType.Sandbox,
             NopCommerceNumber = Guid.NewGuid().ToString("D"),
             PaymentInfo = "Ödemeyi tamamlamak için bir sonraki sayfaya yönlendirileceksiniz.",
             PaymentMethodDescription = "Bu Ödeme yöntemini seçtiğinizde Tüm Kredi Kartlarına taksit imkanı bulunmaktadır."
@@ -658,11 +659,11 @@ public class PaymentProcessor : BasePlugin, IPaymentMethod, IWidgetPlugin
     /// A task that represents the asynchronous operation
     /// The task result contains the widget zones
     /// </returns>
-    public async Task<IList<string>> GetWidgetZonesAsync()
+    public Task<IList<string>> GetWidgetZonesAsync()
     {
         // The widget is registered only on the admin order details block, where it shows the
         // order's payment status.
-        return await Task.FromResult(new List<string>
+        return Task.FromResult<IList<string>>(new List<string>
         {
             AdminWidgetZones.OrderDetailsBlock
         });

@@ -12,6 +12,7 @@ using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Http.Extensions;
 using Nop.Plugin.Payments.PaymentIyzico.Domains;
+using Nop.Plugin.Payments.PaymentIyzico.Enums;
 using Nop.Plugin.Payments.PaymentIyzico.Helpers;
 using Nop.Plugin.Payments.PaymentIyzico.Models;
 using Nop.Plugin.Payments.PaymentIyzico.Models.Iyzico;
@@ -174,22 +175,22 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 2,
-                    Option = 2 + " Taksit'e Kadar"
+                    Option = "2 Taksit'e Kadar"
                 });
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 3,
-                    Option = 3 + " Taksit'e Kadar"
+                    Option = "3 Taksit'e Kadar"
                 });
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 6,
-                    Option = 6 + " Taksit'e Kadar"
+                    Option = "6 Taksit'e Kadar"
                 });
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 9,
-                    Option = 9 + " Taksit'e Kadar"
+                    Option = "9 Taksit'e Kadar"
                 });
 
                 if (categoryBased)
@@ -216,22 +217,22 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 2,
-                    Option = "Up to " + 2 + " Installments"
+                    Option = "Up to 2 Installments"
                 });
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 3,
-                    Option = "Up to " + 3 + " Installments"
+                    Option = "Up to 3 Installments"
                 });
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 6,
-                    Option = "Up to " + 6 + " Installments"
+                    Option = "Up to 6 Installments"
                 });
                 installmentOptions.Add(new InstallmentOption
                 {
                     Value = 9,
-                    Option = "Up to " + 9 + " Installments"
+                    Option = "Up to 9 Installments"
                 });
 
                 if (categoryBased)
@@ -380,7 +381,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Controllers
             settings.Language = model.Language;
             settings.NopCommerceNumber = model.NopCommerceNumber;
 
-            if (model.Installment == 13)
+            if (model.Installment == (int)PaymentIyzicoInstallmentType.Custom)
             {
                 var list = new Dictionary<string, string>();
                 foreach (var item in collection.Keys)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using Iyzipay;
 using Iyzipay.Model;
+using Nop.Plugin.Payments.PaymentIyzico.Enums;
 
 namespace Nop.Plugin.Payments.PaymentIyzico.Helpers
 {
@@ -14,16 +15,12 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Helpers
         /// <returns>"Options object"</returns>
         public static Options GetApiContext(PaymentIyzicoSettings paymentIyzicoSettings)
         {
-
-            Options options = new Options
+            return new Options
             {
                 ApiKey = paymentIyzicoSettings.ApiKey?.Trim().Replace(" ", string.Empty) ?? "",
                 SecretKey = paymentIyzicoSettings.SecretKey?.Trim().Replace(" ", string.Empty) ?? "",
-                BaseUrl = paymentIyzicoSettings.ModeId == 10 ? "https://sandbox-api.iyzipay.com" : "https://api.iyzipay.com"
-
-
+                BaseUrl = paymentIyzicoSettings.ModeId == (int)ModType.Sandbox ? "https://sandbox-api.iyzipay.com" : "https://api.iyzipay.com"
             };
-            return options;
         }
 
         /// <summary>

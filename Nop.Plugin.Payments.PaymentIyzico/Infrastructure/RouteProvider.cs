@@ -35,12 +35,12 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Infrastructure
 
             // The token segment is optional, so the lookup also matches with no token.
             endpointRouteBuilder.MapControllerRoute("Plugin.Payments.PaymentIyzico.PaymentOrder.OrderQuery",
-                pattern: $"PaymentOrder/OrderQuery/{{token?}}",
+                pattern: "PaymentOrder/OrderQuery/{token?}",
                 defaults: new { controller = "PaymentOrder", action = "OrderQuery", area = "Admin" });
 
             // The paymentId segment is optional, so the route also matches without it.
             endpointRouteBuilder.MapControllerRoute("Plugin.Payments.PaymentIyzico.PaymentOrder.ReturnOrder",
-                pattern: $"PaymentOrder/ReturnOrder/{{paymentId?}}",
+                pattern: "PaymentOrder/ReturnOrder/{paymentId?}",
                 defaults: new { controller = "PaymentOrder", action = "ReturnOrder", area = "Admin" });
         }
 

@@ -123,7 +123,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
         private async Task<PaymentIyzicoPay> GetIyzicoPaymentByBasketIdAsync(string basketId)
         {
             var query = _iyzicoPaymentRepository.Table;
-            return await query.FirstOrDefaultAsync(q => q.BasketId == basketId); ;
+            return await query.FirstOrDefaultAsync(q => q.BasketId == basketId);
         }
 
 
@@ -155,13 +155,9 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
         private async Task<Buyer> GetBuyerAsync(int customerId)
         {
             var customer = await _customerService.GetCustomerByIdAsync(customerId);
-            var customerName = customer.FirstName;
-            var customerSurName = customer.LastName;
             var customerIdentityNumber = customer.VatNumber;
             if (string.IsNullOrEmpty(customerIdentityNumber))
                 customerIdentityNumber = "11111111111";
-
-            var customerGsmNumber = customer.Phone;
 
             var billingAddress = await _addressService.GetAddressByIdAsync(customer.BillingAddressId.GetValueOrDefault());
             if (billingAddress == null)
@@ -177,8 +173,8 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
             var buyer = new Buyer
             {
                 Id = customer.CustomerGuid.ToString(),
-                Name = customerName,
-                Surname = customerSurName,
+                Name = customer.FirstName,
+                Surname = customer.LastName,
                 Email = customer.Email ?? billingAddress.Email,
                 IdentityNumber = customerIdentityNumber,
                 RegistrationAddress = billingAddress.Address1,
@@ -186,7 +182,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
                 City = billingAddress.StateProvinceId.HasValue ? stateProvince.Name : billingAddress.City,
                 Country = country.Name,
                 ZipCode = billingAddress.ZipPostalCode,
-                GsmNumber = customerGsmNumber
+                GsmNumber = customer.Phone
             };
             return buyer;
         }
@@ -228,9 +224,9 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
 
         #endregion
 
-        private async Task<bool> IsConfiguredAsync()
+        private Task<bool> IsConfiguredAsync()
         {
-            return await Task.FromResult(!string.IsNullOrEmpty(_paymentIyzicoSettings?.ApiKey) && !string.IsNullOrEmpty(_paymentIyzicoSettings?.SecretKey));
+            return Task.FromResult(!string.IsNullOrEmpty(_paymentIyzicoSettings?.ApiKey) && !string.IsNullOrEmpty(_paymentIyzicoSettings?.SecretKey));
         }
 
 
@@ -245,7 +241,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
             // The duplicate check runs before any call to the gateway. A second refund of the same
             // order is rejected, even when the first one was partial.
             if (await ExistsIyzicoPaymentRefundAsync(order.Id))
-                throw new NopException($"Previously returned");
+                throw new NopException("Previously returned");
             var customerId = order.CustomerId;
             var iyzicoPayment = await GetIyzicoPaymentByBasketIdAsync($"{order.OrderGuid}") ?? throw new NopException("The payment was not.");
             var iyzicoPaymentItems = (await GetIyzicoPaymentItemsByIyzicoPaymentIdAsync(iyzicoPayment.Id)) ?? throw new NopException("The payment was not.");
@@ -279,7 +275,7 @@ namespace Nop.Plugin.Payments.PaymentIyzico.Services
             // the order can be refunded again later.
             if (refund.Status == $"{Status.FAILURE}")
             {
-                var errorMessage = (await _localizationService.GetResourceAsync($"Plugins.Payments.PaymentIyzico.ErrorMessage." + refund.ErrorCode)) ?? refund.ErrorMessage;
+                var errorMessage = (await _localizationService.GetResourceAsync("Plugins.Payments.PaymentIyzico.ErrorMessage." + refund.ErrorCode)) ?? refund.ErrorMessage;
                 return new RefundPaymentResult() { Errors = new[] { errorMessage } };
             }
 

@@ -15,7 +15,7 @@ public class PaymentIyzicoItemBuilder : NopEntityBuilder<PaymentIyzicoItem>
     {
         table.WithColumn(nameof(PaymentIyzicoItem.Id)).AsInt32().Identity().PrimaryKey()
             .WithColumn(nameof(PaymentIyzicoItem.IyzicoPaymentId)).AsInt32()
-            .ForeignKey($"FK_{nameof(PaymentIyzicoPay)}_{nameof(PaymentIyzicoItem)}_{nameof(PaymentIyzicoItem.IyzicoPaymentId)}", $"{nameof(PaymentIyzicoPay)}", nameof(PaymentIyzicoPay.Id)).OnDelete(System.Data.Rule.Cascade)
+            .ForeignKey($"FK_{nameof(PaymentIyzicoPay)}_{nameof(PaymentIyzicoItem)}_{nameof(PaymentIyzicoItem.IyzicoPaymentId)}", nameof(PaymentIyzicoPay), nameof(PaymentIyzicoPay.Id)).OnDelete(System.Data.Rule.Cascade)
             .WithColumn(nameof(PaymentIyzicoItem.PaymentTransactionId)).AsString(50).Nullable()
             .WithColumn(nameof(PaymentIyzicoItem.ProductId)).AsInt32()
             .WithColumn(nameof(PaymentIyzicoItem.Price)).AsDecimal().Nullable()
