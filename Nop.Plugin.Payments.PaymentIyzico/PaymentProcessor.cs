@@ -13,8 +13,6 @@ using Nop.Core.Domain.Localization;
 using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
-using Nop.Core.Domain.Shipping;
-using Nop.Core.Domain.Tax;
 using Nop.Core.Http.Extensions;
 using Nop.Data;
 using Nop.Plugin.Payments.PaymentIyzico.Components;
@@ -31,8 +29,6 @@ using Nop.Services.Orders;
 using Nop.Services.Payments;
 using Nop.Services.Plugins;
 using Nop.Services.Security;
-using Nop.Services.Shipping;
-using Nop.Services.Tax;
 using Nop.Web.Framework.Infrastructure;
 
 namespace Nop.Plugin.Payments.PaymentIyzico;

@@ -1,7 +1,5 @@
-using FluentMigrator.Runner.Conventions;
 using Iyzipay.Model;
 using Iyzipay.Request;
-using Microsoft.AspNetCore.Routing.Constraints;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Common;

@@ -314,23 +314,3 @@ namespace Nop.Core.Domain.Stores
         public string Url { get; set; }
     }
 }
-
-namespace Nop.Core.Domain.Shipping
-{
-    /// <summary>Shipping state of an order (the namespace plug-in 002 imports).</summary>
-    public enum ShippingStatus
-    {
-        ShippingNotRequired = 10,
-        NotYetShipped = 20
-    }
-}
-
-namespace Nop.Core.Domain.Tax
-{
-    /// <summary>How prices are shown with tax (the namespace plug-in 002 imports).</summary>
-    public enum TaxDisplayType
-    {
-        IncludingTax = 0,
-        ExcludingTax = 10
-    }
-}

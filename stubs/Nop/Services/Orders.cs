@@ -363,19 +363,3 @@ namespace Nop.Services.Security
             (await _workContext.GetCurrentCustomerAsync())?.IsAdmin == true;
     }
 }
-
-namespace Nop.Services.Shipping
-{
-    /// <summary>Shipping services (the namespace plug-in 002 imports); nothing of them is called.</summary>
-    public interface IShippingService
-    {
-    }
-}
-
-namespace Nop.Services.Tax
-{
-    /// <summary>Tax services (the namespace plug-in 002 imports); nothing of them is called.</summary>
-    public interface ITaxService
-    {
-    }
-}
