@@ -9,6 +9,7 @@ using Iyzipay.Request;
 using Newtonsoft.Json;
 using Nop.Core;
 using Nop.Core.Domain.Directory;
+using Nop.Core.Domain.Logging;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
 using Nop.Core.Http.Extensions;
@@ -19,8 +20,10 @@ using Nop.Plugin.Payments.IyzicoPayment.Models;
 using Nop.Plugin.Payments.PaymentIyzico.Models.Iyzico;
 using Nop.Services.Catalog;
 using Nop.Services.Configuration;
+using Nop.Services.Customers;
 using Nop.Services.Directory;
 using Nop.Services.Discounts;
+using Nop.Services.Localization;
 using Nop.Services.Logging;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
@@ -43,11 +46,11 @@ public class PaymentInfoController : BasePaymentController
     private readonly ICurrencyService _currencyService;
     private readonly IyzicoPaymentSettings _iyzicoPaymentSettings;
     private readonly IHttpContextAccessor _httpContextAccessor;
-    private readonly Services.Localization.ILocalizationService _localizationService;
+    private readonly ILocalizationService _localizationService;
     private readonly ICategoryService _categoryService;
     private readonly IOrderService _orderService;
     private readonly IDiscountService _discountService;
-    private readonly Services.Customers.ICustomerService _customerService;
+    private readonly ICustomerService _customerService;
     private readonly IOrderProcessingService _orderProcessingService;
     private readonly INotificationService _notificationService;
     private readonly ILogger _logger;
@@ -55,12 +58,12 @@ public class PaymentInfoController : BasePaymentController
     private readonly IRepository<IyzicoPaymentPay> _iyzicoPaymentPayRepository;
     private readonly IRepository<IyzicoPaymentItem> _iyzicoPaymentItemRepository;
     private readonly ISettingService _settingService;
-    private readonly Services.Localization.ILanguageService _languageService;
+    private readonly ILanguageService _languageService;
     #endregion
 
 
     #region Ctr
-    public PaymentInfoController(IShoppingCartService shoppingCartService, IWorkContext workContext, IStoreContext storeContext, IOrderTotalCalculationService orderTotalCalculationService, ICurrencyService currencyService, IyzicoPaymentSettings iyzicoPaymentSettings, IHttpContextAccessor httpContextAccessor, Services.Localization.ILocalizationService localizationService, ICategoryService categoryService, IOrderService orderService, IDiscountService discountService, Services.Customers.ICustomerService customerService, IOrderProcessingService orderProcessingService, INotificationService notificationService, ILogger logger, OrderSettings orderSettings, IRepository<IyzicoPaymentPay> iyzicoPaymentPayRepository, IRepository<IyzicoPaymentItem> iyzicoPaymentItemRepository, IPermissionService permissionService, ISettingService settingService, Services.Localization.ILanguageService languageService)
+    public PaymentInfoController(IShoppingCartService shoppingCartService, IWorkContext workContext, IStoreContext storeContext, IOrderTotalCalculationService orderTotalCalculationService, ICurrencyService currencyService, IyzicoPaymentSettings iyzicoPaymentSettings, IHttpContextAccessor httpContextAccessor, ILocalizationService localizationService, ICategoryService categoryService, IOrderService orderService, IDiscountService discountService, ICustomerService customerService, IOrderProcessingService orderProcessingService, INotificationService notificationService, ILogger logger, OrderSettings orderSettings, IRepository<IyzicoPaymentPay> iyzicoPaymentPayRepository, IRepository<IyzicoPaymentItem> iyzicoPaymentItemRepository, IPermissionService permissionService, ISettingService settingService, ILanguageService languageService)
     {
         _shoppingCartService = shoppingCartService;
         _workContext = workContext;
@@ -259,7 +262,7 @@ public class PaymentInfoController : BasePaymentController
 
         var messageLog = message ?? "3d Doğrulaması Sonucu Ödeme Alınamadı ";
         _notificationService.ErrorNotification($"3d Doğrulaması Sonucu Bir Hata Oldu Yeniden Deneyiniz{messageLog}", true);
-        await _logger.InsertLogAsync(Core.Domain.Logging.LogLevel.Warning, messageLog);
+        await _logger.InsertLogAsync(LogLevel.Warning, messageLog);
         //Siparişi Silme
         await _orderService.DeleteOrderAsync(order);
     }
@@ -692,7 +695,7 @@ public class PaymentInfoController : BasePaymentController
             return RedirectToAction("Cart", "ShoppingCart");
         var order = await _orderService.GetOrderByGuidAsync(paymentOrder.OrderNumber);
         await CancelOrder(order, "TreeDContent Boş Geldi");
-        await _logger.InsertLogAsync(Core.Domain.Logging.LogLevel.Error, "TreeDContent Boş Geldi");
+        await _logger.InsertLogAsync(LogLevel.Error, "TreeDContent Boş Geldi");
         return RedirectToAction("Cart", "ShoppingCart");
     }
     /// <summary>
